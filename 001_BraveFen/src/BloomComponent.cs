@@ -92,6 +92,11 @@ namespace BraveFen
             FinalResult = 3,
         }
         protected IntermediateBuffer showBuffer = IntermediateBuffer.FinalResult;
+
+        // The derived components read the game's shared objects under these names.
+        protected static BraveFen game { get { return BraveFen.game; } }
+        protected static SpriteBatch spriteBatch { get { return BraveFen.spriteBatch; } }
+        protected static PresentationParameters presentationParameters { get { return BraveFen.presentationParameters; } }
         public IntermediateBuffer ShowBuffer
         {
             set { showBuffer = value; }

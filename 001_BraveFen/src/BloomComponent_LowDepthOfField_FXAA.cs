@@ -66,7 +66,7 @@ namespace BraveFen
             game.GraphicsDevice.SetRenderTarget(BraveFen.renderTarget1);
             spriteBatch.Begin(SpriteSortMode.Immediate, BlendState.Opaque,
                               null, DepthStencilState.None, null,
-                              showBuffer < ShowBuffer.Bright ? null : bloomExtractEffect);
+                              showBuffer < IntermediateBuffer.PreBloom ? null : bloomExtractEffect);
             spriteBatch.Draw(sceneRenderTargetFXAA, new Rectangle(0, 0, BraveFen.renderTarget1.Width, BraveFen.renderTarget1.Height), Color.White);
             spriteBatch.End();
 
@@ -75,7 +75,7 @@ namespace BraveFen
             game.GraphicsDevice.SetRenderTarget(BraveFen.renderTarget2);
             spriteBatch.Begin(SpriteSortMode.Immediate, BlendState.Opaque,
                               null, DepthStencilState.None, null,
-                              showBuffer < ShowBuffer.Blur1 ? null : gaussianBlurEffect);
+                              showBuffer < IntermediateBuffer.BlurredHorizontally ? null : gaussianBlurEffect);
             spriteBatch.Draw(BraveFen.renderTarget1, new Rectangle(0, 0, BraveFen.renderTarget2.Width, BraveFen.renderTarget2.Height), Color.White);
             spriteBatch.End();
 
@@ -83,7 +83,7 @@ namespace BraveFen
             game.GraphicsDevice.SetRenderTarget(BraveFen.renderTarget1);
             spriteBatch.Begin(SpriteSortMode.Immediate, BlendState.Opaque,
                               null, DepthStencilState.None, null,
-                              showBuffer < ShowBuffer.Blur2 ? null : gaussianBlurEffect);
+                              showBuffer < IntermediateBuffer.BlurredBothWays ? null : gaussianBlurEffect);
             spriteBatch.Draw(BraveFen.renderTarget2, new Rectangle(0, 0, BraveFen.renderTarget1.Width, BraveFen.renderTarget1.Height), Color.White);
             spriteBatch.End();
 
@@ -100,7 +100,7 @@ namespace BraveFen
 
             spriteBatch.Begin(SpriteSortMode.Immediate, BlendState.Opaque,
                               null, DepthStencilState.None, null,
-                              showBuffer < ShowBuffer.Final ? null : bloomCombineEffect);
+                              showBuffer < IntermediateBuffer.FinalResult ? null : bloomCombineEffect);
             // The composite is sized to the back buffer, not to dstRT.
             spriteBatch.Draw(sceneRenderTargetFXAA, new Rectangle(0, 0, presentationParameters.BackBufferWidth, presentationParameters.BackBufferHeight), Color.White);
             spriteBatch.End();
