@@ -36,6 +36,18 @@ namespace BraveFen
         private const float RingWidth = 0.25f;
         private const int RingTextureSize = 128;
 
+        /// <summary>
+        /// Adds every channel as it is: additive blending would weigh the colour by A, which is
+        /// one of the offsets here.
+        /// </summary>
+        private static readonly BlendState AddChannels = new BlendState
+        {
+            ColorSourceBlend = Blend.One,
+            AlphaSourceBlend = Blend.One,
+            ColorDestinationBlend = Blend.One,
+            AlphaDestinationBlend = Blend.One,
+        };
+
         private List<Wave> waves = new List<Wave>();
         private RenderTarget2D renderTarget;
         private Texture2D ringTexture;
@@ -101,7 +113,7 @@ namespace BraveFen
             device.Clear(Color.Transparent);
 
             float elapsed = (float)gameTime.ElapsedGameTime.TotalSeconds;
-            BraveFen.spriteBatch.Begin(SpriteSortMode.Deferred, BlendState.Additive);
+            BraveFen.spriteBatch.Begin(SpriteSortMode.Deferred, AddChannels);
             foreach (Wave wave in waves)
             {
                 wave.distance = Math.Min(wave.distance + waveSpeed * elapsed, wave.radius);
