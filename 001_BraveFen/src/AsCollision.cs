@@ -1887,9 +1887,9 @@ namespace BraveFen {
         }
 
         /// <summary>
-        /// The first loop counts the signs of pA·(pA - pB) for each edge. When all of them agree
-        /// (or are zero), the method returns true at once without checking the edges against the
-        /// radius. The disk is then treated as overlapping.
+        /// The first loop counts the signs of the cross product pA×(pA - pB), the side of each edge
+        /// the origin lies on. When all of them agree (or are zero), the origin is inside and the
+        /// method returns true at once without checking the edges against the radius.
         /// </summary>
         private static bool DiskOverlapsPolygon3( ref Vector2 Q0 , ref Vector2 Q1 , ref Vector2 Q2 , ref Cylinder cylinder ) {
             int positive	= 0;
@@ -1897,7 +1897,7 @@ namespace BraveFen {
             for ( int i0 = 2 , i1 = 0 ; i1 < 3 ; i0 = i1 ++ ) {
                 Vector2 pA	= ( i0 == 0 ) ? Q0 : ( i0 == 1 ) ? Q1 : Q2;
                 Vector2 pB	= ( i1 == 0 ) ? Q0 : ( i1 == 1 ) ? Q1 : Q2;
-                MeasurementUnit dot	= Vector2.Dot( pA , pA - pB );
+                MeasurementUnit dot	= pA.X * ( pA.Y - pB.Y ) - pA.Y * ( pA.X - pB.X );
                 if ( dot > 0 ) {
                     positive ++;
                 }
@@ -1925,7 +1925,7 @@ namespace BraveFen {
             for ( int i0 = 3 , i1 = 0 ; i1 < 4 ; i0 = i1 ++ ) {
                 Vector2 pA	= ( i0 == 0 ) ? Q0 : ( i0 == 1 ) ? Q1 : ( i0 == 2 ) ? Q2 : Q3;
                 Vector2 pB	= ( i1 == 0 ) ? Q0 : ( i1 == 1 ) ? Q1 : ( i1 == 2 ) ? Q2 : Q3;
-                MeasurementUnit dot	= Vector2.Dot( pA , pA - pB );
+                MeasurementUnit dot	= pA.X * ( pA.Y - pB.Y ) - pA.Y * ( pA.X - pB.X );
                 if ( dot > 0 ) {
                     positive ++;
                 }
@@ -1952,7 +1952,7 @@ namespace BraveFen {
             for ( int i0 = 4 , i1 = 0 ; i1 < 5 ; i0 = i1 ++ ) {
                 Vector2 pA	= ( i0 == 0 ) ? Q0 : ( i0 == 1 ) ? Q1 : ( i0 == 2 ) ? Q2 : ( i0 == 3 ) ? Q3 : Q4;
                 Vector2 pB	= ( i1 == 0 ) ? Q0 : ( i1 == 1 ) ? Q1 : ( i1 == 2 ) ? Q2 : ( i1 == 3 ) ? Q3 : Q4;
-                MeasurementUnit dot	= Vector2.Dot( pA , pA - pB );
+                MeasurementUnit dot	= pA.X * ( pA.Y - pB.Y ) - pA.Y * ( pA.X - pB.X );
                 if ( dot > 0 ) {
                     positive ++;
                 }
