@@ -1812,9 +1812,7 @@ namespace BraveFen {
             // Here h0 lies inside the slab and h2 is above it, so only the top plane cuts.
             if ( h0 < half ) {
                 if ( h1 >= half ) {
-                    // numMin is built from -half, but this branch is clipping against the top
-                    // plane.
-                    numMin	= - half - h0;
+                    numMin	= half - h0;
                     inv1	= 1f / ( h2 - h0 );
                     inv2	= 1f / ( h1 - h0 );
                     t	= numMin * inv1;
@@ -1824,7 +1822,7 @@ namespace BraveFen {
                     p2	= q0;
                     return DiskOverlapsPolygon3( ref p0 , ref p1 , ref p2 , ref cylinder );
                 }
-                numMin	= - half - h2;
+                numMin	= half - h2;
                 inv1	= 1f / ( h1 - h2 );
                 inv2	= 1f / ( h0 - h2 );
                 t	= numMin * inv1;
