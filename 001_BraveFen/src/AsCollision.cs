@@ -1770,9 +1770,9 @@ namespace BraveFen {
                     p0	= q0 + t * ( q2 - q0 );
                     t	= numMin * inv1;
                     p1	= q0 + t * ( q1 - q0 );
-                    t	= numMax * inv1;
+                    t	= ( half - h1 ) / ( h2 - h1 );
                     p2	= q1;
-                    p3	= q0 + t * ( q1 - q0 );
+                    p3	= q1 + t * ( q2 - q1 );
                     t	= numMax * inv2;
                     p4	= q0 + t * ( q2 - q0 );
                     return DiskOverlapsPolygon5( ref p0 , ref p1 , ref p2 , ref p3 , ref p4 , ref cylinder );
