@@ -2619,8 +2619,8 @@ namespace BraveFen {
                     Vector3 p = bP - aP;
                     if ( p.LengthSquared() <= sqr ) { return true; }
                 }
-                if ( Line_Dot( ref cylinderPosAA, ref cylinderPosAB, ref capsulePosBA, out aP ) ) { bP = capsulePosBA; return true; }
-                if ( Line_Dot( ref cylinderPosAA, ref cylinderPosAB, ref capsulePosBB, out aP ) ) { bP = capsulePosBB; return true; }
+                if ( Line_Dot( ref cylinderPosAA, ref cylinderPosAB, ref capsulePosBA, out aP ) && ( capsulePosBA - aP ).LengthSquared() <= sqr ) { bP = capsulePosBA; return true; }
+                if ( Line_Dot( ref cylinderPosAA, ref cylinderPosAB, ref capsulePosBB, out aP ) && ( capsulePosBB - aP ).LengthSquared() <= sqr ) { bP = capsulePosBB; return true; }
                 if ( Line_Dot( ref capsulePosBA, ref capsulePosBB, ref cylinderPosAA, out bP ) ) {
                     aP	 = cylinderPosAA;
                     Vector3 pc	 = cylinderPosAA - bP;
