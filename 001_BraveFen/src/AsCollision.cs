@@ -1770,9 +1770,9 @@ namespace BraveFen {
                     p0	= q0 + t * ( q2 - q0 );
                     t	= numMin * inv1;
                     p1	= q0 + t * ( q1 - q0 );
-                    t	= numMax * inv1;
+                    t	= ( half - h1 ) / ( h2 - h1 );
                     p2	= q1;
-                    p3	= q0 + t * ( q1 - q0 );
+                    p3	= q1 + t * ( q2 - q1 );
                     t	= numMax * inv2;
                     p4	= q0 + t * ( q2 - q0 );
                     return DiskOverlapsPolygon5( ref p0 , ref p1 , ref p2 , ref p3 , ref p4 , ref cylinder );
@@ -1812,9 +1812,7 @@ namespace BraveFen {
             // Here h0 lies inside the slab and h2 is above it, so only the top plane cuts.
             if ( h0 < half ) {
                 if ( h1 >= half ) {
-                    // numMin is built from -half, but this branch is clipping against the top
-                    // plane.
-                    numMin	= - half - h0;
+                    numMin	= half - h0;
                     inv1	= 1f / ( h2 - h0 );
                     inv2	= 1f / ( h1 - h0 );
                     t	= numMin * inv1;
@@ -1824,7 +1822,7 @@ namespace BraveFen {
                     p2	= q0;
                     return DiskOverlapsPolygon3( ref p0 , ref p1 , ref p2 , ref cylinder );
                 }
-                numMin	= - half - h2;
+                numMin	= half - h2;
                 inv1	= 1f / ( h1 - h2 );
                 inv2	= 1f / ( h0 - h2 );
                 t	= numMin * inv1;
@@ -1887,9 +1885,9 @@ namespace BraveFen {
         }
 
         /// <summary>
-        /// The first loop counts the signs of pA·(pA - pB) for each edge. When all of them agree
-        /// (or are zero), the method returns true at once without checking the edges against the
-        /// radius. The disk is then treated as overlapping.
+        /// The first loop counts the signs of the cross product pA×(pA - pB), the side of each edge
+        /// the origin lies on. When all of them agree (or are zero), the origin is inside and the
+        /// method returns true at once without checking the edges against the radius.
         /// </summary>
         private static bool DiskOverlapsPolygon3( ref Vector2 Q0 , ref Vector2 Q1 , ref Vector2 Q2 , ref Cylinder cylinder ) {
             int positive	= 0;
@@ -1897,7 +1895,7 @@ namespace BraveFen {
             for ( int i0 = 2 , i1 = 0 ; i1 < 3 ; i0 = i1 ++ ) {
                 Vector2 pA	= ( i0 == 0 ) ? Q0 : ( i0 == 1 ) ? Q1 : Q2;
                 Vector2 pB	= ( i1 == 0 ) ? Q0 : ( i1 == 1 ) ? Q1 : Q2;
-                MeasurementUnit dot	= Vector2.Dot( pA , pA - pB );
+                MeasurementUnit dot	= pA.X * ( pA.Y - pB.Y ) - pA.Y * ( pA.X - pB.X );
                 if ( dot > 0 ) {
                     positive ++;
                 }
@@ -1925,7 +1923,7 @@ namespace BraveFen {
             for ( int i0 = 3 , i1 = 0 ; i1 < 4 ; i0 = i1 ++ ) {
                 Vector2 pA	= ( i0 == 0 ) ? Q0 : ( i0 == 1 ) ? Q1 : ( i0 == 2 ) ? Q2 : Q3;
                 Vector2 pB	= ( i1 == 0 ) ? Q0 : ( i1 == 1 ) ? Q1 : ( i1 == 2 ) ? Q2 : Q3;
-                MeasurementUnit dot	= Vector2.Dot( pA , pA - pB );
+                MeasurementUnit dot	= pA.X * ( pA.Y - pB.Y ) - pA.Y * ( pA.X - pB.X );
                 if ( dot > 0 ) {
                     positive ++;
                 }
@@ -1952,7 +1950,7 @@ namespace BraveFen {
             for ( int i0 = 4 , i1 = 0 ; i1 < 5 ; i0 = i1 ++ ) {
                 Vector2 pA	= ( i0 == 0 ) ? Q0 : ( i0 == 1 ) ? Q1 : ( i0 == 2 ) ? Q2 : ( i0 == 3 ) ? Q3 : Q4;
                 Vector2 pB	= ( i1 == 0 ) ? Q0 : ( i1 == 1 ) ? Q1 : ( i1 == 2 ) ? Q2 : ( i1 == 3 ) ? Q3 : Q4;
-                MeasurementUnit dot	= Vector2.Dot( pA , pA - pB );
+                MeasurementUnit dot	= pA.X * ( pA.Y - pB.Y ) - pA.Y * ( pA.X - pB.X );
                 if ( dot > 0 ) {
                     positive ++;
                 }
@@ -2621,8 +2619,8 @@ namespace BraveFen {
                     Vector3 p = bP - aP;
                     if ( p.LengthSquared() <= sqr ) { return true; }
                 }
-                if ( Line_Dot( ref cylinderPosAA, ref cylinderPosAB, ref capsulePosBA, out aP ) ) { bP = capsulePosBA; return true; }
-                if ( Line_Dot( ref cylinderPosAA, ref cylinderPosAB, ref capsulePosBB, out aP ) ) { bP = capsulePosBB; return true; }
+                if ( Line_Dot( ref cylinderPosAA, ref cylinderPosAB, ref capsulePosBA, out aP ) && ( capsulePosBA - aP ).LengthSquared() <= sqr ) { bP = capsulePosBA; return true; }
+                if ( Line_Dot( ref cylinderPosAA, ref cylinderPosAB, ref capsulePosBB, out aP ) && ( capsulePosBB - aP ).LengthSquared() <= sqr ) { bP = capsulePosBB; return true; }
                 if ( Line_Dot( ref capsulePosBA, ref capsulePosBB, ref cylinderPosAA, out bP ) ) {
                     aP	 = cylinderPosAA;
                     Vector3 pc	 = cylinderPosAA - bP;
