@@ -109,7 +109,7 @@ namespace BraveFen
                 indices[i * 6 + 4] = (ushort)(i * 4 + 2);
                 indices[i * 6 + 5] = (ushort)(i * 4 + 3);
             }
-            indexBuffer = new IndexBuffer(BraveFen.game.GraphicsDevice, typeof(ushort),
+            indexBuffer = new IndexBuffer(BraveFen.game.GraphicsDevice, IndexElementSize.SixteenBits,
                                   indices.Length, BufferUsage.WriteOnly);
             indexBuffer.SetData(indices); 
 
@@ -546,7 +546,7 @@ namespace BraveFen
             ThreadEventWaitOne();
             // Only marks active and unuploaded particles as retired; they still wait the
             // retirement delay before their slots are reused.
-            firstFreeParticle = firstActiveParticle;
+            firstFreeParticle = firstNewParticle = firstActiveParticle;
             firstActiveParticle = firstRetiredParticle;
             ClearFrontList();
             ThreadEventSet();

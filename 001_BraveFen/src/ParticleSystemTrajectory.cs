@@ -108,7 +108,7 @@ namespace BraveFen {
                 indices[i * 6 + 5] = (ushort)(i * 4 + 3);
             }
 
-            indexBuffer = new IndexBuffer(BraveFen.game.GraphicsDevice, typeof(ushort),
+            indexBuffer = new IndexBuffer(BraveFen.game.GraphicsDevice, IndexElementSize.SixteenBits,
                                           indices.Length, BufferUsage.WriteOnly);
 
             indexBuffer.SetData(indices);
@@ -235,7 +235,7 @@ namespace BraveFen {
         }
 
         public override void Draw(GameTime gameTime, AsCamera camera) {
-            if (!IsActiveParticle()) {
+            if (firstRetiredParticle == firstFreeParticle) {
                 return;
             }
             // Blocks AddParticleThread for the whole upload and draw. Every return after this
@@ -546,7 +546,7 @@ public int AddParticleThread(Vector3 position, Vector3 velocity, Vector3 front, 
             ThreadEventWaitOne();
             // Every unretired particle is moved to the retired queue rather than freed, so slots
             // the GPU may still be reading are freed only after the frame delay.
-            firstFreeParticle = firstActiveParticle;
+            firstFreeParticle = firstNewParticle = firstActiveParticle;
             // Order matters: firstActiveParticle is read above before it is overwritten here.
             firstActiveParticle = firstRetiredParticle;
             ThreadEventSet();
