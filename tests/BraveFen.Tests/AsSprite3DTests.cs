@@ -4,7 +4,7 @@ using Xunit;
 namespace BraveFen.Tests
 {
     /// <summary>
-    /// A sprite built from a width and height, drawn into a render target.
+    /// Sprites built from a texture asset or from a width and height, drawn into a render target.
     /// </summary>
     [Collection("Game")]
     public class AsSprite3DTests
@@ -20,6 +20,19 @@ namespace BraveFen.Tests
             // Centre (420, 130), 100 by 20 pixels.
             Assert.Equal(new Rectangle(370, 120, 100, 20), capture.LitBounds());
             Assert.Equal(Color.White, capture.At(420, 130));
+        }
+
+        [Fact]
+        public void SpriteFromTextureAssetTakesTheTextureSize()
+        {
+            AsSprite3D sprite = new AsSprite3D("Texture/Sprite");
+            sprite.pos = new Vector3(-100, 0, 0);
+
+            RenderCapture capture = new RenderCapture(camera => sprite.Draw(camera));
+
+            // The placeholder is 64 by 64 and white, centred on (220, 180).
+            Assert.Equal(new Rectangle(188, 148, 64, 64), capture.LitBounds());
+            Assert.Equal(Color.White, capture.At(220, 180));
         }
 
         [Fact]
