@@ -1,3 +1,4 @@
+// Part of the stand-in for MonoGame's effect compiler (mgfxc); see Program.cs. Reads the .fx source.
 using System;
 using System.Collections.Generic;
 using System.Globalization;

@@ -1,3 +1,5 @@
+// Part of the stand-in for MonoGame's effect compiler (mgfxc); see Program.cs. Compiles one shader with
+// glslangValidator and spirv-cross.
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
