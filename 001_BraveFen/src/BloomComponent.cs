@@ -155,12 +155,12 @@ namespace BraveFen
             PresentationParameters pp = BraveFen.game.GraphicsDevice.PresentationParameters;
             SurfaceFormat format = pp.BackBufferFormat;
 
-            // Depth24 gives scene drawing its own depth buffer. DiscardContents keeps nothing
-            // across a target switch, which is why Begin clears it every frame.
+            // Depth24 gives scene drawing its own depth buffer. PreserveContents keeps the scene
+            // when the target is bound again (ChangePass, End); Begin clears it every frame.
             sceneRenderTarget = new RenderTarget2D(BraveFen.game.GraphicsDevice, pp.BackBufferWidth
                                                   , pp.BackBufferHeight
                                                   , false, format, DepthFormat.Depth24
-                                                  , pp.MultiSampleCount, RenderTargetUsage.DiscardContents);
+                                                  , pp.MultiSampleCount, RenderTargetUsage.PreserveContents);
         }
 
         /// <summary>

@@ -55,8 +55,8 @@ namespace BraveFen
                 int width, height;
                 width = 256;
                 height = 256;
-                pixelVelocityTexture1 = new RenderTarget2D(game.GraphicsDevice, width, height, false, format, depth);
-                pixelVelocityTexture2 = new RenderTarget2D(game.GraphicsDevice, width, height, false, format, depth);
+                pixelVelocityTexture1 = new RenderTarget2D(game.GraphicsDevice, width, height, false, format, depth, 0, RenderTargetUsage.PreserveContents);
+                pixelVelocityTexture2 = new RenderTarget2D(game.GraphicsDevice, width, height, false, format, depth, 0, RenderTargetUsage.PreserveContents);
                 SetMotionBlur(motionBlurConst);
             }
             // Set after base.Create, so it replaces whatever value base.Create left.

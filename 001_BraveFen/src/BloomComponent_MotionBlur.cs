@@ -42,8 +42,8 @@ namespace BraveFen
             height = 256;
             // The velocity targets are a fixed 256x256 whatever the back buffer size, and they
             // have their own depth buffer.
-            pixelVelocityTexture1 = new RenderTarget2D(game.GraphicsDevice, width, height, false, format, depth);
-            pixelVelocityTexture2 = new RenderTarget2D(game.GraphicsDevice, width, height, false, format, depth);
+            pixelVelocityTexture1 = new RenderTarget2D(game.GraphicsDevice, width, height, false, format, depth, 0, RenderTargetUsage.PreserveContents);
+            pixelVelocityTexture2 = new RenderTarget2D(game.GraphicsDevice, width, height, false, format, depth, 0, RenderTargetUsage.PreserveContents);
             SetMotionBlur(motionBlurConst);
         }
 
