@@ -50,15 +50,15 @@ namespace BraveFen
 
             // The scene target matches the back buffer's size and format.
             this.sceneRenderTarget =
-                new RenderTarget2D(BraveFen.game.GraphicsDevice, w, h, false, surface, depth, 0, RenderTargetUsage.DiscardContents);
+                new RenderTarget2D(BraveFen.game.GraphicsDevice, w, h, false, surface, depth, 0, RenderTargetUsage.PreserveContents);
 
             w = (int)Setting.renderWidthHeight;
             h = (int)Setting.renderWidthHeight;
 
             this.pixelVelocityTexture1 =
-                new RenderTarget2D(BraveFen.game.GraphicsDevice, w, h, false, surface, depth, 0, RenderTargetUsage.DiscardContents);
+                new RenderTarget2D(BraveFen.game.GraphicsDevice, w, h, false, surface, depth, 0, RenderTargetUsage.PreserveContents);
             this.pixelVelocityTexture2 =
-                new RenderTarget2D(BraveFen.game.GraphicsDevice, w, h, false, surface, depth, 0, RenderTargetUsage.DiscardContents);
+                new RenderTarget2D(BraveFen.game.GraphicsDevice, w, h, false, surface, depth, 0, RenderTargetUsage.PreserveContents);
 
             // Pixel-sized quad centered on the origin, matching the orthographic projection in
             // DrawFullscreenQuad. For example, a 1280-wide viewport gives x ±640. Vertex order is
