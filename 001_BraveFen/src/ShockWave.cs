@@ -168,12 +168,12 @@ namespace BraveFen
                         data[y * RingTextureSize + x] = Color.Transparent;
                         continue;
                     }
-                    float push = (float)Math.Sin(across * MathHelper.TwoPi);
+                    float push = -(float)Math.Sin(across * MathHelper.TwoPi);
                     if (push < 0)
                     {
                         push *= waveReturn;
                     }
-                    // Outer half pushes out, inner half pulls back: sin is negative past the middle.
+                    // Outer half pushes out, inner half pulls back (-sin < 0 before the middle).
                     Vector2 value = -offset / distance * push;
                     data[y * RingTextureSize + x] = new Color(Math.Max(value.X, 0), Math.Max(-value.X, 0),
                                                               Math.Max(value.Y, 0), Math.Max(-value.Y, 0));
