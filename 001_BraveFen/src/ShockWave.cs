@@ -51,7 +51,6 @@ namespace BraveFen
         private List<Wave> waves = new List<Wave>();
         private RenderTarget2D renderTarget;
         private Texture2D ringTexture;
-        private Vector3 waveColor = Vector3.One;
         private float waveReturn = 0.5f;
         private float waveSpeed = 500.0f;
 
@@ -77,12 +76,11 @@ namespace BraveFen
         }
 
         /// <summary>
-        /// waveColor tints the rings in the combine shader; waveReturn is how strongly the inner
-        /// half of a ring pulls back against its push; waveSpeed is in pixels per second.
+        /// The combine shader tints the rings with waveColor itself; waveReturn is how strongly the
+        /// inner half of a ring pulls back against its push; waveSpeed is in pixels per second.
         /// </summary>
         public void SetShockWave(Vector3 waveColor, float waveReturn, float waveSpeed)
         {
-            this.waveColor = waveColor;
             this.waveReturn = waveReturn;
             this.waveSpeed = waveSpeed;
             CreateRingTexture();
