@@ -544,10 +544,9 @@ namespace BraveFen
         public override void ClearParticle()
         {
             ThreadEventWaitOne();
-            // Only marks active and unuploaded particles as retired; they still wait the
-            // retirement delay before their slots are reused.
+            // Active and unuploaded particles go straight back to the free range; retired ones
+            // still wait the retirement delay before their slots are reused.
             firstFreeParticle = firstNewParticle = firstActiveParticle;
-            firstActiveParticle = firstRetiredParticle;
             ClearFrontList();
             ThreadEventSet();
         }

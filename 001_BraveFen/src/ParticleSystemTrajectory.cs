@@ -544,11 +544,9 @@ public int AddParticleThread(Vector3 position, Vector3 velocity, Vector3 front, 
 
         public override void ClearParticle() {
             ThreadEventWaitOne();
-            // Every unretired particle is moved to the retired queue rather than freed, so slots
-            // the GPU may still be reading are freed only after the frame delay.
+            // Every unretired particle goes straight back to the free range; retired ones still
+            // wait the frame delay before their slots are reused.
             firstFreeParticle = firstNewParticle = firstActiveParticle;
-            // Order matters: firstActiveParticle is read above before it is overwritten here.
-            firstActiveParticle = firstRetiredParticle;
             ThreadEventSet();
         }
         #endregion

@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using Xunit;
@@ -93,20 +94,43 @@ namespace BraveFen.Tests
             Fill(system, MaxParticles(settingsName) - 1);
         }
 
+        /// <summary>
+        /// Adds one segment a frame at 60 frames a second, updating and drawing each frame, and
+        /// returns how many were taken.
+        /// </summary>
+        private static int Stream(ParticleSystemBase system, int frames)
+        {
+            int taken = 0;
+            for (int i = 0; i < frames; i++)
+            {
+                if (Add(system, Vector3.Zero, 1f, -1) != -1)
+                {
+                    taken++;
+                }
+                Step(system, 1f / 60f);
+                Draw(system);
+            }
+            return taken;
+        }
+
         [Theory]
         [InlineData("Particles/Laser")]
         [InlineData("Particles/Trajectory")]
-        public void ClearParticleEmptiesTheRing(string settingsName)
+        public void ClearParticleInARunningStreamDropsItAndFreesEverySlot(string settingsName)
         {
+            // Two seconds in, some particles are active and some are retired, waiting their delay.
             ParticleSystemBase system = Create(settingsName);
-            Fill(system, 10);
-            Draw(system);
-
+            Stream(system, 120);
             system.ClearParticle();
             Assert.False(system.IsActiveParticle());
-            Step(system, Duration(settingsName) * 2f);
-            Assert.False(system.IsActiveParticle());
+            Assert.Equal(600, Stream(system, 600));
 
+            system.ClearParticle();
+            for (int i = 0; i < 3; i++)
+            {
+                Draw(system);
+                Step(system, 0f);
+            }
             Fill(system, MaxParticles(settingsName) - 1);
             Assert.Equal(-1, Add(system, Vector3.Zero, 1f, -1));
         }
@@ -149,6 +173,24 @@ namespace BraveFen.Tests
                 Add(system, Vector3.Zero, 10f, start);
                 Color[] pixels = Render(system, target);
                 Assert.NotEqual(Color.Black, PixelAt(pixels, target, new Vector3(-50, 0, 0)));
+            }
+        }
+
+        [Fact]
+        public void TrajectoryRibbonLiesInItsPlane()
+        {
+            using (RenderTarget2D target = new RenderTarget2D(BraveFen.game.GraphicsDevice, 320, 180, false, SurfaceFormat.Color, DepthFormat.Depth24))
+            {
+                // The camera looks down the Z axis: a ribbon in the XY plane faces it, one in the
+                // XZ plane is edge-on.
+                foreach (Vector3 planeNormal in new[] { Vector3.UnitZ, Vector3.UnitY })
+                {
+                    ParticleSystemTrajectory system = new ParticleSystemTrajectory("Particles/Trajectory");
+                    int start = system.AddParticle(new Vector3(-50, 0, 0), Vector3.Zero, Vector3.UnitX, planeNormal, 10f, -1);
+                    system.AddParticle(Vector3.Zero, Vector3.Zero, Vector3.UnitX, planeNormal, 10f, start);
+                    Color[] pixels = Render(system, target);
+                    Assert.Equal(planeNormal == Vector3.UnitZ, pixels.Any(p => p != Color.Black));
+                }
             }
         }
 

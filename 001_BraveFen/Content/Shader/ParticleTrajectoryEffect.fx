@@ -78,8 +78,12 @@ VertexShaderOutput VertexShaderFunction(VertexShaderInput input)
     float endSize = lerp(EndSize.x, EndSize.y, random);
     float size = lerp(startSize, endSize, normalizedAge) * input.Position_Scale.w;
 
-    float3 corner = float3(input.Corner / 100 * size, 0);
-    position += Rotate(corner, input.Axis_Rotate.xyz, input.Axis_Rotate.w);
+    // The quad lies in the trajectory plane: along the front, and across it on the side
+    // perpendicular to both the front and the plane's normal.
+    float2 corner = input.Corner / 100 * size;
+    float3 front = Rotate(float3(1, 0, 0), input.Axis_Rotate.xyz, input.Axis_Rotate.w);
+    float3 side = cross(input.PlaneNormal.xyz, front);
+    position += front * corner.x + side / max(length(side), 0.0001) * corner.y;
 
     output.Position = mul(mul(float4(position, 1), View), Projection);
 
