@@ -1406,42 +1406,29 @@ namespace BraveFen {
             VP0	= VP1	= VP2	= null;
             UP0	= UP1	= UP2	= null;
 
-            // One normal, from triangle V, is passed for all six tests, including the three where
-            // U is the target triangle.
-            Vector3 planeNormal;
+            // Each edge is a segment to its next corner, tested against the other triangle with
+            // that triangle's own normal.
+            Vector3 planeNormal , normalU;
             PlaneNormal( ref V0 , ref V1 , ref V2 , out planeNormal );
+            PlaneNormal( ref U0 , ref U1 , ref U2 , out normalU );
 
-            Vector3 dir , crossP;
-            dir	= U1 - U0;
-            dir.Normalize();
-            // The normalised direction is passed where Line_Triangle expects the second end point
-            // of a segment.
-            if ( Line_Triangle( ref U0 , ref dir , ref V0 , ref V1 , ref V2 , ref planeNormal , out crossP ) ) {
+            Vector3 crossP;
+            if ( Line_Triangle( ref U0 , ref U1 , ref V0 , ref V1 , ref V2 , ref planeNormal , out crossP ) ) {
                 VP0	= crossP;
             }
-            dir	= U2 - U1;
-            dir.Normalize();
-            if ( Line_Triangle( ref U1 , ref dir , ref V0 , ref V1 , ref V2 , ref planeNormal , out crossP ) ) {
+            if ( Line_Triangle( ref U1 , ref U2 , ref V0 , ref V1 , ref V2 , ref planeNormal , out crossP ) ) {
                 VP1	= crossP;
             }
-            dir	= U0 - U2;
-            dir.Normalize();
-            if ( Line_Triangle( ref U2 , ref dir , ref V0 , ref V1 , ref V2 , ref planeNormal , out crossP ) ) {
+            if ( Line_Triangle( ref U2 , ref U0 , ref V0 , ref V1 , ref V2 , ref planeNormal , out crossP ) ) {
                 VP2	= crossP;
             }
-            dir	= V1 - V0;
-            dir.Normalize();
-            if ( Line_Triangle( ref V0 , ref dir , ref U0 , ref U1 , ref U2 , ref planeNormal , out crossP ) ) {
+            if ( Line_Triangle( ref V0 , ref V1 , ref U0 , ref U1 , ref U2 , ref normalU , out crossP ) ) {
                 UP0	= crossP;
             }
-            dir	= V2 - V1;
-            dir.Normalize();
-            if ( Line_Triangle( ref V1 , ref dir , ref U0 , ref U1 , ref U2 , ref planeNormal , out crossP ) ) {
+            if ( Line_Triangle( ref V1 , ref V2 , ref U0 , ref U1 , ref U2 , ref normalU , out crossP ) ) {
                 UP1	= crossP;
             }
-            dir	= V0 - V2;
-            dir.Normalize();
-            if ( Line_Triangle( ref V2 , ref dir , ref U0 , ref U1 , ref U2 , ref planeNormal , out crossP ) ) {
+            if ( Line_Triangle( ref V2 , ref V0 , ref U0 , ref U1 , ref U2 , ref normalU , out crossP ) ) {
                 UP2	= crossP;
             }
         }
@@ -2295,20 +2282,20 @@ namespace BraveFen {
                 Line_Dot( ref capsulePosAA, ref capsulePosAB, ref center , out dotLine );
                 Vector3 lengthPos	= center - dotLine;
                 MeasurementUnit length	= lengthPos.Length();
-                // If the box centre lies on the axis, no direction can be taken, so the shift is
-                // skipped and only the end spheres are tested.
+                // If the box centre lies on the axis, no direction can be taken, so the segment is
+                // tested unshifted.
                 if ( length > 0 ) {
                     lengthPos.Normalize();
-                    // The shift is limited to the radius, so a box nearer than the radius is not
-                    // overshot.
-                    length	= Math.Min( length, capsuleRadius );
-                    Vector3 lineOffsetA		= capsulePosAA + lengthPos * length;
-                    Vector3 lineOffsetB		= capsulePosAB + lengthPos * length;
+                }
+                // The shift is limited to the radius, so a box nearer than the radius is not
+                // overshot.
+                length	= Math.Min( length, capsuleRadius );
+                Vector3 lineOffsetA		= capsulePosAA + lengthPos * length;
+                Vector3 lineOffsetB		= capsulePosAB + lengthPos * length;
 
-                    if ( Line_Box( ref lineOffsetA, ref lineOffsetB, ref bMin, ref bMax, out dotLine ) ) {
-                        aP = dotLine;
-                        return true;
-                    }
+                if ( Line_Box( ref lineOffsetA, ref lineOffsetB, ref bMin, ref bMax, out dotLine ) ) {
+                    aP = dotLine;
+                    return true;
                 }
 
                 // 天面,地面判定
@@ -2811,14 +2798,14 @@ namespace BraveFen {
                 MeasurementUnit length	= lengthPos.Length();
                 if ( length > 0 ) {
                     lengthPos.Normalize();
-                    length	= Math.Min( length, capsuleRadius );
-                    Vector3 lineOffsetA		= capsulePosAA + lengthPos * length;
-                    Vector3 lineOffsetB		= capsulePosAB + lengthPos * length;
+                }
+                length	= Math.Min( length, capsuleRadius );
+                Vector3 lineOffsetA		= capsulePosAA + lengthPos * length;
+                Vector3 lineOffsetB		= capsulePosAB + lengthPos * length;
 
-                    if ( Line_Box( ref lineOffsetA, ref lineOffsetB, ref bMin, ref bMax, out dotLine ) ) {
-                        aP = dotLine;
-                        return true;
-                    }
+                if ( Line_Box( ref lineOffsetA, ref lineOffsetB, ref bMin, ref bMax, out dotLine ) ) {
+                    aP = dotLine;
+                    return true;
                 }
             }
             aP	= capsulePosAA;

@@ -580,6 +580,34 @@ namespace BraveFen.Tests
             Assert.Equal(hit, AsCollision.Cylinder_Capsule(ref a0, ref a1, 0.5f, ref b0, ref b1, 0.5f, out aP, out bP));
         }
 
+        [Fact]
+        public void EdgeCrossPointsAndShapesThroughTheBoxCentre()
+        {
+            // U stands in the plane x=1. Its edges U0-U1 and U1-U2 cross V's plane z=10 inside V,
+            // U2-U0 stays below it, and no edge of V meets U.
+            Vector3 v0 = V(0, 0, 10), v1 = V(4, 0, 10), v2 = V(0, 4, 10);
+            Vector3 u0 = V(1, 1, 9), u1 = V(1, 1, 11), u2 = V(1, 3, 8);
+            Vector3? vp0, vp1, vp2, up0, up1, up2;
+            AsCollision.Triangle_Triangle_CrossPoint(ref v0, ref v1, ref v2, ref u0, ref u1, ref u2,
+                out vp0, out vp1, out vp2, out up0, out up1, out up2);
+            Near(V(1, 1, 10), vp0.Value);
+            Near(V(1, 5 / 3f, 10), vp1.Value);
+            Assert.Null(vp2);
+            Assert.False(up0.HasValue || up1.HasValue || up2.HasValue);
+
+            // With the triangles swapped, the same crossings are U's edges against V.
+            AsCollision.Triangle_Triangle_CrossPoint(ref u0, ref u1, ref u2, ref v0, ref v1, ref v2,
+                out vp0, out vp1, out vp2, out up0, out up1, out up2);
+            Near(V(1, 1, 10), up0.Value);
+            Near(V(1, 5 / 3f, 10), up1.Value);
+
+            // A capsule and a cylinder whose axis runs through the box centre, ends outside it.
+            Vector3 a = V(-3, 0, 0), b = V(3, 0, 0), p;
+            BoundingBox box = new BoundingBox(V(-1, -1, -1), V(1, 1, 1));
+            Assert.True(AsCollision.Capsule_Box(ref a, ref b, 0.5f, ref box, out p));
+            Assert.True(AsCollision.Cylinder_Box(ref a, ref b, 0.5f, ref box, out p));
+        }
+
         [Theory]
         // Cylinder along y=2 (radius 0.5) over the box x 1..3, z -1..1, y 0..top.
         [InlineData(1.6f, true)]
