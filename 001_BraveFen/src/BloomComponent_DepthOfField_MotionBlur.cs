@@ -66,11 +66,11 @@ namespace BraveFen
         public override void Dispose()
         {
             base.Dispose();
-            if (!pixelVelocityTexture1.IsDisposed)
+            if (pixelVelocityTexture1 != null && !pixelVelocityTexture1.IsDisposed)
             {
                 pixelVelocityTexture1.Dispose();
             }
-            if (!pixelVelocityTexture2.IsDisposed)
+            if (pixelVelocityTexture2 != null && !pixelVelocityTexture2.IsDisposed)
             {
                 pixelVelocityTexture2.Dispose();
             }

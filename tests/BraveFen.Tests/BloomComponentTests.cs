@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using System.Runtime.CompilerServices;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using Xunit;
@@ -255,6 +256,20 @@ namespace BraveFen.Tests
 
             Assert.ThrowsAny<ArgumentException>(() => { ((dynamic)bloom).ChangePass(2); });
             Assert.ThrowsAny<ArgumentException>(() => { ((dynamic)bloom).ChangePass(-1); });
+            bloom.Dispose();
+        }
+
+        /// <summary>
+        /// An unknown setting name throws from the constructor; the finalizer of the half-built
+        /// object still runs Dispose, which must not throw there.
+        /// </summary>
+        [Theory]
+        [InlineData(typeof(BloomComponent_MotionBlur))]
+        [InlineData(typeof(BloomComponent_DepthOfField_MotionBlur))]
+        public void DisposeOfAHalfBuiltMotionBlurThrowsNothing(Type type)
+        {
+            BloomComponent bloom = (BloomComponent)RuntimeHelpers.GetUninitializedObject(type);
+            GC.SuppressFinalize(bloom);
             bloom.Dispose();
         }
 
