@@ -692,7 +692,7 @@ namespace BraveFen {
 
             // 表面位置が多角形の内側にあり半径よりも近ければヒット
             if ( Dot_Triangle( ref posP , ref v0 , ref v1 , ref v2 , ref planeNormal  )
-                &&	distance <= sphereRadius
+                &&	Math.Abs( distance ) <= sphereRadius
                 ) {
                 return true;
             }
@@ -2433,7 +2433,7 @@ namespace BraveFen {
                     if ( pc.LengthSquared() <= sqr ) {
                         Vector3 aaa = cylinderPosAB - cylinderPosAA;
                         aaa.Normalize();
-                        if (Dot_Plane( ref aP , ref cylinderPosAA , ref aaa ) <= 0)
+                        if (Dot_Plane( ref bP , ref cylinderPosAA , ref aaa ) <= 0)
                         { return true; }
                     }
                 }
@@ -2445,7 +2445,7 @@ namespace BraveFen {
                     if ( pd.LengthSquared() <= sqr ) {
                         Vector3 aaa = cylinderPosAA - cylinderPosAB;
                         aaa.Normalize();
-                        if (Dot_Plane( ref aP , ref cylinderPosAB , ref aaa ) <= 0)
+                        if (Dot_Plane( ref bP , ref cylinderPosAB , ref aaa ) <= 0)
                         { return true; }
                     }
                 }
@@ -2614,7 +2614,7 @@ namespace BraveFen {
                     if ( pc.LengthSquared() <= sqr ) {
                         Vector3 aaa = cylinderPosAB - cylinderPosAA;
                         aaa.Normalize();
-                        if (Dot_Plane( ref aP , ref cylinderPosAA , ref aaa ) <= 0)
+                        if (Dot_Plane( ref bP , ref cylinderPosAA , ref aaa ) <= 0)
                         { return true; }
                     }
                 }
@@ -2624,7 +2624,7 @@ namespace BraveFen {
                     if ( pd.LengthSquared() <= sqr ) {
                         Vector3 aaa = cylinderPosAA - cylinderPosAB;
                         aaa.Normalize();
-                        if (Dot_Plane( ref aP , ref cylinderPosAB , ref aaa ) <= 0)
+                        if (Dot_Plane( ref bP , ref cylinderPosAB , ref aaa ) <= 0)
                         { return true; }
                     }
                 }
@@ -2829,7 +2829,7 @@ namespace BraveFen {
 
             // 表面位置が多角形の内側にあり半径よりも近ければヒット
             if ( Dot_Triangle( ref posP , ref v0 , ref v1 , ref v2 , ref planeNormal  )
-                &&	distance <= sphere.Radius
+                &&	Math.Abs( distance ) <= sphere.Radius
                 ) {
                 return true;
             }
@@ -2940,10 +2940,10 @@ namespace BraveFen {
                 radian	= 0;
             }
             else {
-                // Opposite directions: any perpendicular axis gives a 180° turn. Rotating the
-                // components gives a vector that differs from vecA but is not guaranteed to be
-                // perpendicular to it.
-                axis	= new Vector3( vecA.Y, vecA.Z, vecA.X );
+                // Opposite directions: any perpendicular axis gives a 180° turn, so one unit
+                // vector of the complement basis is taken.
+                Vector3 other;
+                GenerateComplementBasis( out axis , out other , ref vecA );
                 axis.Normalize();
                 radian	= MathHelper.ToRadians( 180 );
             }

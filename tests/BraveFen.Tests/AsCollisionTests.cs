@@ -259,6 +259,8 @@ namespace BraveFen.Tests
         [InlineData(-0.5f, 1, 0, 0.8f, true, 0, 1, 0)]
         [InlineData(1, -0.5f, -0.5f, 0.6f, false, 0, 0, 0)]
         [InlineData(0.5f, 0.5f, -3, 1, false, 0, 0, 0)]
+        // Far behind the face, on its +Z side.
+        [InlineData(0.5f, 0.5f, 3, 1, false, 0, 0, 0)]
         public void SphereTriangle(float cx, float cy, float cz, float r, bool hit, float px, float py, float pz)
         {
             Vector3 centre = V(cx, cy, cz), p, pb;
