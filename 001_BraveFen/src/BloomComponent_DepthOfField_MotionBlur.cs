@@ -20,7 +20,7 @@ namespace BraveFen
         /// </summary>
         private Vector2[] TwelveKernelBase2 = new Vector2[4]
         {
-            new Vector2(0, 1),
+            new Vector2(1, 1),
             new Vector2(1, -1),
             new Vector2(-1, 1),
             new Vector2(-1, -1)
@@ -170,7 +170,7 @@ namespace BraveFen
             }
             else
             {
-                throw new ArgumentNullException();
+                throw new ArgumentOutOfRangeException("pass");
             }
         }
     }

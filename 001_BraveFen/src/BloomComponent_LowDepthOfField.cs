@@ -20,7 +20,7 @@ namespace BraveFen
         /// </summary>
         private Vector2[] TwelveKernelBase = 
         { 
-            new Vector2( 0,             1               ),
+            new Vector2( 1,             1               ),
             new Vector2( 1,             -1              ),
             new Vector2( -1,            1               ),
             new Vector2( -1,            -1              ),

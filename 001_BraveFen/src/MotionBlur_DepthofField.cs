@@ -11,7 +11,7 @@ namespace BraveFen
 		
 
 		public Vector2[] TwelveKernel;
-		Vector2[] TwelveKernelBase2 ={ new Vector2(0,1), new Vector2(1,-1), new Vector2(-1,1),new Vector2(-1,-1),new Vector2(-0.5f,-0.5f),new Vector2(0.5f,0.5f)};
+		Vector2[] TwelveKernelBase2 ={ new Vector2(1,1), new Vector2(1,-1), new Vector2(-1,1),new Vector2(-1,-1),new Vector2(-0.5f,-0.5f),new Vector2(0.5f,0.5f)};
 		public float blurConst = 4.0f;
 		public float focalDistance = 300;
 		public float HyperFocalDistance = 0.01f;

@@ -170,11 +170,12 @@ namespace BraveFen.Tests
         /// <summary>
         /// A grey stripe (x 900..939) sits in an area of alpha 0, which the depth of field blurs;
         /// another (x 300..339) in alpha 1, which stays sharp. (tapX, tapY) is TwelveKernel[0] in
-        /// pixels at blurConst 16.
+        /// pixels at blurConst 16; the taps lie symmetrically about the centre.
         /// </summary>
         [Theory]
         [InlineData(typeof(BloomComponent_DepthOfField), 16, 0)]
-        [InlineData(typeof(BloomComponent_LowDepthOfField), 0, 16)]
+        [InlineData(typeof(BloomComponent_LowDepthOfField), 16, 16)]
+        [InlineData(typeof(BloomComponent_DepthOfField_MotionBlur), 16, 16)]
         public void DepthOfFieldBlursWhereAlphaIsLowOverItsKernel(Type type, float tapX, float tapY)
         {
             BloomComponent bloom = (BloomComponent)Activator.CreateInstance(type, "Avatar Running");
@@ -195,6 +196,8 @@ namespace BraveFen.Tests
             kernel.SetDepthOfField(16.0f, 300.0f, 0.01f);
             Assert.Equal(tapX, kernel.TwelveKernel[0].X * 1280, 3);
             Assert.Equal(tapY, kernel.TwelveKernel[0].Y * 720, 3);
+            Vector2[] taps = kernel.TwelveKernel;
+            Assert.True(taps.Aggregate(Vector2.Zero, (sum, tap) => sum + tap).Length() < 1e-6f);
             pixels = Frame(bloom, scene);
             Assert.True(Scene.At(pixels, 950) > 10);
             Assert.Equal(0, Scene.At(pixels, 341));

@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using Xunit;
@@ -45,6 +46,9 @@ namespace BraveFen.Tests
             Assert.Equal(150, Scene.At(pixels, 1020));
             Assert.Equal(new Color(0, 0, 60), pixels[100 * 1280 + 100]);
             Assert.ThrowsAny<ArgumentException>(() => motionBlur.ChangePass(2));
+            // The depth-of-field taps lie symmetrically about the centre.
+            Vector2[] taps = (motionBlur as MotionBlur_DepthofField)?.TwelveKernel ?? new Vector2[0];
+            Assert.True(taps.Aggregate(Vector2.Zero, (sum, tap) => sum + tap).Length() < 1e-6f);
         }
     }
 }
