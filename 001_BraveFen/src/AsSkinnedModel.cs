@@ -81,10 +81,9 @@ namespace BraveFen
 					// もともと入っているかいないかに関わらずBoundingSphereを再設定する
 					{
 						{
-							// The default sphere has its centre at the origin and a radius of
-							// zero, so the merged bounds always include the origin, even when the
-							// meshes lie away from it.
-							BoundingSphere = new BoundingSphere();
+							// The merge starts from the first mesh's sphere, so the bounds do not
+							// take in the origin when the meshes lie away from it.
+							BoundingSphere = model.Meshes.Count > 0 ? model.Meshes[0].BoundingSphere : new BoundingSphere();
 							foreach (ModelMesh mesh in model.Meshes)
 							{
 								BoundingSphere = BoundingSphere.CreateMerged(BoundingSphere, mesh.BoundingSphere);

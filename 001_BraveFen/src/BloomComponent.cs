@@ -181,6 +181,10 @@ namespace BraveFen
             {
                 sceneRenderTarget.Dispose();
             }
+            // The cloned effects belong to this component alone.
+            bloomExtractEffect?.Dispose();
+            bloomCombineEffect?.Dispose();
+            gaussianBlurEffect?.Dispose();
         }
         #endregion
 
@@ -231,14 +235,14 @@ namespace BraveFen
             //spriteBatchによる描画を開始
             try
             {
-                // If Begin throws, the target is switched back to dstRT and the remaining passes
-                // are skipped, so nothing from this frame's scene is drawn to dstRT.
+                // If Begin throws, the target is switched back to dstRT and the exception is
+                // passed on to the caller.
                 BraveFen.spriteBatch.Begin(SpriteSortMode.Deferred, BlendState.Opaque, null, null, null, (int)showBuffer < 0 ? null : bloomExtractEffect);
             }
             catch
             {
                 BraveFen.game.GraphicsDevice.SetRenderTarget(dstRT);
-                return;
+                throw;
             }
                 
             //シーンの描画情報をPixelShaderにて明度抽出をする

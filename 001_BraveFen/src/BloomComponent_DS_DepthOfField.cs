@@ -29,7 +29,9 @@ namespace BraveFen
 
         protected virtual void CreateEx(RenderTarget2D dofRT)
         {
-            // Cloned so that parameter changes stay local to this instance.
+            // Cloned so that parameter changes stay local to this instance; the clone base made is
+            // released first.
+            bloomCombineEffect.Dispose();
             bloomCombineEffect = BraveFen.game.Content.Load<Effect>("Shader/DeferredShading/DS_BloomCombine").Clone();
             bloomCombineEffect.CurrentTechnique = bloomCombineEffect.Techniques["BloomCombine_DepthOfFiled"];
             this.dofRT = dofRT;

@@ -46,6 +46,13 @@ namespace BraveFen
             fxaaEffect.Parameters["FRAME_OPT2"].SetValue(new Vector2(2.0f / sceneRenderTargetFXAA.Width, 2.0f / sceneRenderTargetFXAA.Height));
         }
 
+        public override void Dispose()
+        {
+            base.Dispose();
+            sceneRenderTargetFXAA?.Dispose();
+            fxaaEffect?.Dispose();
+        }
+
         public override void End(RenderTarget2D dstRT)
         {
             // シーンを中間バッファにレンダリングする。

@@ -136,7 +136,7 @@ namespace BraveFen
             }
             else
             {
-                throw new ArgumentNullException();
+                throw new ArgumentOutOfRangeException("pass");
             }
         }
     }

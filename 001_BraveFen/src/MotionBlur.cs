@@ -77,6 +77,12 @@ namespace BraveFen
 
         ~MotionBlur()
         {
+            Dispose();
+        }
+
+        public void Dispose()
+        {
+            this.motionBlurEffect.Dispose();
             this.sceneRenderTarget.Dispose();
             this.pixelVelocityTexture1.Dispose();
             this.pixelVelocityTexture2.Dispose();
@@ -164,7 +170,7 @@ namespace BraveFen
                 return;
             }
 
-            throw new ArgumentNullException();
+            throw new ArgumentOutOfRangeException("pass");
         }
 
         /// <summary>
