@@ -512,10 +512,8 @@ namespace SkinnedModel
             // fade does not jump.
             boneTransformsInterpolation.CopyTo(boneTransformsInterpolationBegin, 0);
             boneTransformsInterpolation.CopyTo(boneTransformsInterpolation, 0);
-            // World and skin matrices are also stored as blended output so this frame's rendering
+            // The blended world and skin matrices are left as they are, so this frame's rendering
             // holds until the next update.
-            worldTransforms.CopyTo(worldTransformsInterpolation, 0);
-            skinTransforms.CopyTo(skinTransformsInterpolation, 0);
         }
         
 
@@ -537,8 +535,8 @@ namespace SkinnedModel
             // StartInterpolation here fades from where that player was; both players need the same
             // bone count.
             src.boneTransformsInterpolation.CopyTo(boneTransformsInterpolation, 0);
-            src.worldTransforms.CopyTo(worldTransforms, 0);
-            src.skinTransforms.CopyTo(skinTransforms, 0);
+            src.worldTransformsInterpolation.CopyTo(worldTransformsInterpolation, 0);
+            src.skinTransformsInterpolation.CopyTo(skinTransformsInterpolation, 0);
         }
         
 
@@ -763,9 +761,9 @@ namespace SkinnedModel
                     // LeftRight
                     if (Math.Abs(SynthesisInterpolationRate.X) > 0)
                     {
-                        // Stays null when the chosen side has no clip; the loop below then indexes
-                        // a null array, so a nonzero X needs a clip for its side.
-                        TransformData[] synthesisBoneTransformsData = null;
+                        // Stays the main pose when the chosen side has no clip, so the blend below
+                        // leaves that pose as it is.
+                        TransformData[] synthesisBoneTransformsData = boneTransforms;
                         if (SynthesisInterpolationRate.X < 0 && synthesisClipValue[(int)SynthesisMove.Left] != null)
                         {
                             // Read keyframe

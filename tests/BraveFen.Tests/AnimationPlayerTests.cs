@@ -127,6 +127,17 @@ namespace BraveFen.Tests
         }
 
         [Fact]
+        public void LeftRightSynthesisTowardASideWithoutAClipKeepsTheMainPose()
+        {
+            AnimationPlayer player = Play(Clip(Key(0, 0, Pose(3, 0, 0))));
+            player.StartClip(player.CurrentClip, TimeSpan.Zero, null, Clip(Key(0, 0, Pose(10, 0, 0))));
+            player.SynthesisInterpolationRate = new Vector2(-0.5f, 0);
+            Step(player, 100);
+
+            AssertNear(new Vector3(3, 0, 0), player.GetSkinTransformsInterpolation()[0].Translation);
+        }
+
+        [Fact]
         public void BoneMissingFromMiddleKeyframeInterpolatesToItsNextKeyframe()
         {
             // Bone 1 skips the 100 ms keyframe and is the first entry of the 200 ms one.
