@@ -4,6 +4,7 @@ using System.Linq;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Content;
 using Microsoft.Xna.Framework.Graphics;
+using Microsoft.Xna.Framework.Graphics.PackedVector;
 
 namespace BraveFen
 {
@@ -53,22 +54,22 @@ namespace BraveFen
             particles = new ParticleSystemLaserVertex[settings.MaxParticles * 4];
             for (int i = 0; i < settings.MaxParticles; i++)
             {
-                particles[i * 4].Corner = new Microsoft.Xna.Framework.Graphics.PackedVector.Short2(-CornerRate, -CornerRate);
-                particles[i * 4 + 1].Corner = new Microsoft.Xna.Framework.Graphics.PackedVector.Short2(CornerRate, -CornerRate);
-                particles[i * 4 + 2].Corner = new Microsoft.Xna.Framework.Graphics.PackedVector.Short2(CornerRate, CornerRate);
-                particles[i * 4 + 3].Corner = new Microsoft.Xna.Framework.Graphics.PackedVector.Short2(-CornerRate, CornerRate);
+                particles[i * 4].Corner = new Short2(-CornerRate, -CornerRate);
+                particles[i * 4 + 1].Corner = new Short2(CornerRate, -CornerRate);
+                particles[i * 4 + 2].Corner = new Short2(CornerRate, CornerRate);
+                particles[i * 4 + 3].Corner = new Short2(-CornerRate, CornerRate);
 
                 for (int j = 0; j < 4; j++)
                 {
                     // Index carries (particle slot, corner number) so the shader can tell which
                     // quad and which corner it is processing.
-                    particles[i * 4 + j].Index = new Microsoft.Xna.Framework.Graphics.PackedVector.Short2(i, j);
+                    particles[i * 4 + j].Index = new Short2(i, j);
                 }
 
-                particles[i * 4].TexCood = new Microsoft.Xna.Framework.Graphics.PackedVector.Short2(0f, -1f);
-                particles[i * 4 + 1].TexCood = new Microsoft.Xna.Framework.Graphics.PackedVector.Short2(0f, -1f);
-                particles[i * 4 + 2].TexCood = new Microsoft.Xna.Framework.Graphics.PackedVector.Short2(0f, 1f);
-                particles[i * 4 + 3].TexCood = new Microsoft.Xna.Framework.Graphics.PackedVector.Short2(0f, 1f);
+                particles[i * 4].TexCood = new Short2(0f, -1f);
+                particles[i * 4 + 1].TexCood = new Short2(0f, -1f);
+                particles[i * 4 + 2].TexCood = new Short2(0f, 1f);
+                particles[i * 4 + 3].TexCood = new Short2(0f, 1f);
             }
 
             // Requested 128 floats; the texture rounds this up to a power of two, so frontListData
@@ -285,7 +286,7 @@ namespace BraveFen
                     // triangles from index 12.
                     if (firstActiveParticle < firstFreeParticle)
                     {
-                        BraveFen.game.GraphicsDevice.DrawIndexedPrimitives(Microsoft.Xna.Framework.Graphics.PrimitiveType.TriangleList,
+                        BraveFen.game.GraphicsDevice.DrawIndexedPrimitives(PrimitiveType.TriangleList,
                                          0, firstActiveParticle * 4,
                                          (firstFreeParticle - firstActiveParticle) * 4,
                                          firstActiveParticle * 6,
@@ -295,7 +296,7 @@ namespace BraveFen
                     {
                         // Wrapped range: first draw from firstActiveParticle to the end of the
                         // buffer, then from slot 0.
-                        BraveFen.game.GraphicsDevice.DrawIndexedPrimitives(Microsoft.Xna.Framework.Graphics.PrimitiveType.TriangleList,
+                        BraveFen.game.GraphicsDevice.DrawIndexedPrimitives(PrimitiveType.TriangleList,
                                          0, firstActiveParticle * 4,
                                          (settings.MaxParticles - firstActiveParticle) * 4,
                                          firstActiveParticle * 6,
@@ -303,7 +304,7 @@ namespace BraveFen
 
                         if (firstFreeParticle > 0)
                         {
-                            BraveFen.game.GraphicsDevice.DrawIndexedPrimitives(Microsoft.Xna.Framework.Graphics.PrimitiveType.TriangleList,
+                            BraveFen.game.GraphicsDevice.DrawIndexedPrimitives(PrimitiveType.TriangleList,
                                              0, 0,
                                              firstFreeParticle * 4,
                                              0,
@@ -398,8 +399,8 @@ namespace BraveFen
             float randomValue = 0f;
 
             int firstFreeParticle4 = firstFreeParticle * 4;
-            Microsoft.Xna.Framework.Graphics.PackedVector.HalfVector4 positionScale = new Microsoft.Xna.Framework.Graphics.PackedVector.HalfVector4(position.X, position.Y, position.Z, scale);
-            Microsoft.Xna.Framework.Graphics.PackedVector.HalfVector4 velocityRandom = new Microsoft.Xna.Framework.Graphics.PackedVector.HalfVector4(velocity.X, velocity.Y, velocity.Z, randomValue);
+            HalfVector4 positionScale = new HalfVector4(position.X, position.Y, position.Z, scale);
+            HalfVector4 velocityRandom = new HalfVector4(velocity.X, velocity.Y, velocity.Z, randomValue);
             for (int i = 0; i < 4; i++)
             {
                 particles[firstFreeParticle4 + i].Position_Scale = positionScale;
@@ -423,7 +424,7 @@ namespace BraveFen
                 // The axis and angle rotate +X onto the beam direction; both are packed as half
                 // floats.
                 AsCollision.GetA2BRotate(Vector3.UnitX, nFront, out rotateAxis, out rotate);
-                Microsoft.Xna.Framework.Graphics.PackedVector.HalfVector4 rotateValue = new Microsoft.Xna.Framework.Graphics.PackedVector.HalfVector4(rotateAxis.X, rotateAxis.Y, rotateAxis.Z, rotate);
+                HalfVector4 rotateValue = new HalfVector4(rotateAxis.X, rotateAxis.Y, rotateAxis.Z, rotate);
                 for (int i = 0; i < 4; i++)
                 {
                     particles[firstFreeParticle4 + i].Axis_Rotate = rotateValue;
@@ -431,7 +432,7 @@ namespace BraveFen
             }
             else
             {
-                Microsoft.Xna.Framework.Graphics.PackedVector.HalfVector4 rotateValue = new Microsoft.Xna.Framework.Graphics.PackedVector.HalfVector4(Vector3.UnitZ.X, Vector3.UnitZ.Y, Vector3.UnitZ.Z, 0f);
+                HalfVector4 rotateValue = new HalfVector4(Vector3.UnitZ.X, Vector3.UnitZ.Y, Vector3.UnitZ.Z, 0f);
                 for (int i = 0; i < 4; i++)
                 {
                     particles[firstFreeParticle4 + i].Axis_Rotate = rotateValue;
@@ -457,15 +458,15 @@ namespace BraveFen
             {
                 // A beam start has corners with zero Y, a flat quad; later segments test for this
                 // to detect the first piece of a beam.
-                particles[firstFreeParticle4].Corner = new Microsoft.Xna.Framework.Graphics.PackedVector.Short2(-CornerRate / 2f, 0f);
-                particles[firstFreeParticle4 + 1].Corner = new Microsoft.Xna.Framework.Graphics.PackedVector.Short2(CornerRate / 4f, 0f);
-                particles[firstFreeParticle4 + 2].Corner = new Microsoft.Xna.Framework.Graphics.PackedVector.Short2(CornerRate / 4f, 0f);
-                particles[firstFreeParticle4 + 3].Corner = new Microsoft.Xna.Framework.Graphics.PackedVector.Short2(-CornerRate / 2f, 0f);
+                particles[firstFreeParticle4].Corner = new Short2(-CornerRate / 2f, 0f);
+                particles[firstFreeParticle4 + 1].Corner = new Short2(CornerRate / 4f, 0f);
+                particles[firstFreeParticle4 + 2].Corner = new Short2(CornerRate / 4f, 0f);
+                particles[firstFreeParticle4 + 3].Corner = new Short2(-CornerRate / 2f, 0f);
 
-                particles[firstFreeParticle4].TexCood = new Microsoft.Xna.Framework.Graphics.PackedVector.Short2(0f, -1f);
-                particles[firstFreeParticle4 + 1].TexCood = new Microsoft.Xna.Framework.Graphics.PackedVector.Short2(0f, -1f);
-                particles[firstFreeParticle4 + 2].TexCood = new Microsoft.Xna.Framework.Graphics.PackedVector.Short2(0f, 1f);
-                particles[firstFreeParticle4 + 3].TexCood = new Microsoft.Xna.Framework.Graphics.PackedVector.Short2(0f, 1f);
+                particles[firstFreeParticle4].TexCood = new Short2(0f, -1f);
+                particles[firstFreeParticle4 + 1].TexCood = new Short2(0f, -1f);
+                particles[firstFreeParticle4 + 2].TexCood = new Short2(0f, 1f);
+                particles[firstFreeParticle4 + 3].TexCood = new Short2(0f, 1f);
 
                 if (addFrontList)
                 {
@@ -476,10 +477,10 @@ namespace BraveFen
             {
                 // The rear corners sit at -50 and the front at +25, so the rear edge of this quad
                 // overlaps the front of the one it joins.
-                particles[firstFreeParticle4].Corner = new Microsoft.Xna.Framework.Graphics.PackedVector.Short2(-CornerRate / 2f, -CornerRate / 2f);
-                particles[firstFreeParticle4 + 1].Corner = new Microsoft.Xna.Framework.Graphics.PackedVector.Short2(CornerRate / 4f, -CornerRate / 2f);
-                particles[firstFreeParticle4 + 2].Corner = new Microsoft.Xna.Framework.Graphics.PackedVector.Short2(CornerRate / 4f, CornerRate / 2f);
-                particles[firstFreeParticle4 + 3].Corner = new Microsoft.Xna.Framework.Graphics.PackedVector.Short2(-CornerRate / 2f, CornerRate / 2f);
+                particles[firstFreeParticle4].Corner = new Short2(-CornerRate / 2f, -CornerRate / 2f);
+                particles[firstFreeParticle4 + 1].Corner = new Short2(CornerRate / 4f, -CornerRate / 2f);
+                particles[firstFreeParticle4 + 2].Corner = new Short2(CornerRate / 4f, CornerRate / 2f);
+                particles[firstFreeParticle4 + 3].Corner = new Short2(-CornerRate / 2f, CornerRate / 2f);
 
                 int connect = connectIndex * 4;
                 // A non-zero Y means the previous particle is a full segment, so the back edge can
@@ -489,10 +490,10 @@ namespace BraveFen
                     particles[connect + 2].Corner.ToVector2().Y != 0 ||
                     particles[connect + 3].Corner.ToVector2().Y != 0)
                 {
-                    particles[firstFreeParticle4].TexCood = new Microsoft.Xna.Framework.Graphics.PackedVector.Short2(0f, -1f);
-                    particles[firstFreeParticle4 + 1].TexCood = new Microsoft.Xna.Framework.Graphics.PackedVector.Short2(0f, -1f);
-                    particles[firstFreeParticle4 + 2].TexCood = new Microsoft.Xna.Framework.Graphics.PackedVector.Short2(0f, 1f);
-                    particles[firstFreeParticle4 + 3].TexCood = new Microsoft.Xna.Framework.Graphics.PackedVector.Short2(0f, 1f);
+                    particles[firstFreeParticle4].TexCood = new Short2(0f, -1f);
+                    particles[firstFreeParticle4 + 1].TexCood = new Short2(0f, -1f);
+                    particles[firstFreeParticle4 + 2].TexCood = new Short2(0f, 1f);
+                    particles[firstFreeParticle4 + 3].TexCood = new Short2(0f, 1f);
 
                     // Vertices 0 and 3 take their positions from the previous quad's front
                     // vertices 1 and 2, joining the beam without a gap.
@@ -503,10 +504,10 @@ namespace BraveFen
                 {
                     // Joining onto a flat start piece: U of 1 on the back vertices spreads the
                     // texture across the whole quad.
-                    particles[firstFreeParticle4].TexCood = new Microsoft.Xna.Framework.Graphics.PackedVector.Short2(1f, -1f);
-                    particles[firstFreeParticle4 + 1].TexCood = new Microsoft.Xna.Framework.Graphics.PackedVector.Short2(0f, -1f);
-                    particles[firstFreeParticle4 + 2].TexCood = new Microsoft.Xna.Framework.Graphics.PackedVector.Short2(0f, 1f);
-                    particles[firstFreeParticle4 + 3].TexCood = new Microsoft.Xna.Framework.Graphics.PackedVector.Short2(1f, 1f);
+                    particles[firstFreeParticle4].TexCood = new Short2(1f, -1f);
+                    particles[firstFreeParticle4 + 1].TexCood = new Short2(0f, -1f);
+                    particles[firstFreeParticle4 + 2].TexCood = new Short2(0f, 1f);
+                    particles[firstFreeParticle4 + 3].TexCood = new Short2(1f, 1f);
                 }
 
                 if (addFrontList)
@@ -603,13 +604,13 @@ namespace BraveFen
         /// </summary>
         public struct ParticleSystemLaserVertex : IVertexType
         {
-            public Microsoft.Xna.Framework.Graphics.PackedVector.HalfVector4 Position_Scale;
-            public Microsoft.Xna.Framework.Graphics.PackedVector.HalfVector4 Velocity_Random;
-            public Microsoft.Xna.Framework.Graphics.PackedVector.HalfVector4 Axis_Rotate;
+            public HalfVector4 Position_Scale;
+            public HalfVector4 Velocity_Random;
+            public HalfVector4 Axis_Rotate;
             public float Time;
-            public Microsoft.Xna.Framework.Graphics.PackedVector.Short2 Corner;
-            public Microsoft.Xna.Framework.Graphics.PackedVector.Short2 TexCood;
-            public Microsoft.Xna.Framework.Graphics.PackedVector.Short2 Index;
+            public Short2 Corner;
+            public Short2 TexCood;
+            public Short2 Index;
             /// <summary>
             /// Stored as float because it is passed as a Single BlendIndices element; exact for
             /// values up to 2^24.

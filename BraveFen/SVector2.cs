@@ -86,7 +86,7 @@ namespace BraveFen
 		{
 			// Chosen per component, so the result may match neither input, e.g. Max((1,5),(3,2)) =
 			// (3,5).
-			return new SVector2(Math.Max(value1.X, value2.X), System.Math.Max(value1.Y, value2.Y));
+			return new SVector2(Math.Max(value1.X, value2.X), Math.Max(value1.Y, value2.Y));
 		}
 
 		/// Min
