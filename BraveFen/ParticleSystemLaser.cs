@@ -114,8 +114,7 @@ namespace BraveFen
                                   indices.Length, BufferUsage.WriteOnly);
             indexBuffer.SetData(indices); 
 
-            // Without threadSafe the event stays null and the wait/set helpers are expected to do
-            // nothing.
+            // Without threadSafe the event stays null and the wait/set helpers do nothing.
             if (threadSafe)
             {
                 threadEvent = new System.Threading.AutoResetEvent(true);
@@ -398,17 +397,17 @@ namespace BraveFen
             // The random lane of Velocity_Random is always zero here.
             float randomValue = 0f;
 
-            int firstFreeParticle4 = firstFreeParticle * 4;
+            int vertexIndex = firstFreeParticle * 4;
             HalfVector4 positionScale = new HalfVector4(position.X, position.Y, position.Z, scale);
             HalfVector4 velocityRandom = new HalfVector4(velocity.X, velocity.Y, velocity.Z, randomValue);
             for (int i = 0; i < 4; i++)
             {
-                particles[firstFreeParticle4 + i].Position_Scale = positionScale;
-                particles[firstFreeParticle4 + i].Velocity_Random = velocityRandom;
-                particles[firstFreeParticle4 + i].Time = currentTime;
+                particles[vertexIndex + i].Position_Scale = positionScale;
+                particles[vertexIndex + i].Velocity_Random = velocityRandom;
+                particles[vertexIndex + i].Time = currentTime;
                 // Each vertex starts by pointing at its own position in the vertex buffer; a
                 // connection below redirects the back vertices to the previous quad.
-                particles[firstFreeParticle4 + i].IndexBufferIndex = firstFreeParticle4 + i;
+                particles[vertexIndex + i].IndexBufferIndex = vertexIndex + i;
             }
 
             // 軸と回転
@@ -427,7 +426,7 @@ namespace BraveFen
                 HalfVector4 rotateValue = new HalfVector4(rotateAxis.X, rotateAxis.Y, rotateAxis.Z, rotate);
                 for (int i = 0; i < 4; i++)
                 {
-                    particles[firstFreeParticle4 + i].Axis_Rotate = rotateValue;
+                    particles[vertexIndex + i].Axis_Rotate = rotateValue;
                 }
             }
             else
@@ -435,7 +434,7 @@ namespace BraveFen
                 HalfVector4 rotateValue = new HalfVector4(Vector3.UnitZ.X, Vector3.UnitZ.Y, Vector3.UnitZ.Z, 0f);
                 for (int i = 0; i < 4; i++)
                 {
-                    particles[firstFreeParticle4 + i].Axis_Rotate = rotateValue;
+                    particles[vertexIndex + i].Axis_Rotate = rotateValue;
                 }
             }
 
@@ -458,15 +457,15 @@ namespace BraveFen
             {
                 // A beam start has corners with zero Y, a flat quad; later segments test for this
                 // to detect the first piece of a beam.
-                particles[firstFreeParticle4].Corner = new Short2(-CornerRate / 2f, 0f);
-                particles[firstFreeParticle4 + 1].Corner = new Short2(CornerRate / 4f, 0f);
-                particles[firstFreeParticle4 + 2].Corner = new Short2(CornerRate / 4f, 0f);
-                particles[firstFreeParticle4 + 3].Corner = new Short2(-CornerRate / 2f, 0f);
+                particles[vertexIndex].Corner = new Short2(-CornerRate / 2f, 0f);
+                particles[vertexIndex + 1].Corner = new Short2(CornerRate / 4f, 0f);
+                particles[vertexIndex + 2].Corner = new Short2(CornerRate / 4f, 0f);
+                particles[vertexIndex + 3].Corner = new Short2(-CornerRate / 2f, 0f);
 
-                particles[firstFreeParticle4].TexCood = new Short2(0f, -1f);
-                particles[firstFreeParticle4 + 1].TexCood = new Short2(0f, -1f);
-                particles[firstFreeParticle4 + 2].TexCood = new Short2(0f, 1f);
-                particles[firstFreeParticle4 + 3].TexCood = new Short2(0f, 1f);
+                particles[vertexIndex].TexCood = new Short2(0f, -1f);
+                particles[vertexIndex + 1].TexCood = new Short2(0f, -1f);
+                particles[vertexIndex + 2].TexCood = new Short2(0f, 1f);
+                particles[vertexIndex + 3].TexCood = new Short2(0f, 1f);
 
                 if (addFrontList)
                 {
@@ -477,10 +476,10 @@ namespace BraveFen
             {
                 // The rear corners sit at -50 and the front at +25, so the rear edge of this quad
                 // overlaps the front of the one it joins.
-                particles[firstFreeParticle4].Corner = new Short2(-CornerRate / 2f, -CornerRate / 2f);
-                particles[firstFreeParticle4 + 1].Corner = new Short2(CornerRate / 4f, -CornerRate / 2f);
-                particles[firstFreeParticle4 + 2].Corner = new Short2(CornerRate / 4f, CornerRate / 2f);
-                particles[firstFreeParticle4 + 3].Corner = new Short2(-CornerRate / 2f, CornerRate / 2f);
+                particles[vertexIndex].Corner = new Short2(-CornerRate / 2f, -CornerRate / 2f);
+                particles[vertexIndex + 1].Corner = new Short2(CornerRate / 4f, -CornerRate / 2f);
+                particles[vertexIndex + 2].Corner = new Short2(CornerRate / 4f, CornerRate / 2f);
+                particles[vertexIndex + 3].Corner = new Short2(-CornerRate / 2f, CornerRate / 2f);
 
                 int connect = connectIndex * 4;
                 // A non-zero Y means the previous particle is a full segment, so the back edge can
@@ -490,24 +489,24 @@ namespace BraveFen
                     particles[connect + 2].Corner.ToVector2().Y != 0 ||
                     particles[connect + 3].Corner.ToVector2().Y != 0)
                 {
-                    particles[firstFreeParticle4].TexCood = new Short2(0f, -1f);
-                    particles[firstFreeParticle4 + 1].TexCood = new Short2(0f, -1f);
-                    particles[firstFreeParticle4 + 2].TexCood = new Short2(0f, 1f);
-                    particles[firstFreeParticle4 + 3].TexCood = new Short2(0f, 1f);
+                    particles[vertexIndex].TexCood = new Short2(0f, -1f);
+                    particles[vertexIndex + 1].TexCood = new Short2(0f, -1f);
+                    particles[vertexIndex + 2].TexCood = new Short2(0f, 1f);
+                    particles[vertexIndex + 3].TexCood = new Short2(0f, 1f);
 
                     // Vertices 0 and 3 take their positions from the previous quad's front
                     // vertices 1 and 2, joining the beam without a gap.
-                    particles[firstFreeParticle4].IndexBufferIndex = particles[connect + 1].IndexBufferIndex;
-                    particles[firstFreeParticle4 + 3].IndexBufferIndex = particles[connect + 2].IndexBufferIndex;
+                    particles[vertexIndex].IndexBufferIndex = particles[connect + 1].IndexBufferIndex;
+                    particles[vertexIndex + 3].IndexBufferIndex = particles[connect + 2].IndexBufferIndex;
                 }
                 else
                 {
                     // Joining onto a flat start piece: U of 1 on the back vertices spreads the
                     // texture across the whole quad.
-                    particles[firstFreeParticle4].TexCood = new Short2(1f, -1f);
-                    particles[firstFreeParticle4 + 1].TexCood = new Short2(0f, -1f);
-                    particles[firstFreeParticle4 + 2].TexCood = new Short2(0f, 1f);
-                    particles[firstFreeParticle4 + 3].TexCood = new Short2(1f, 1f);
+                    particles[vertexIndex].TexCood = new Short2(1f, -1f);
+                    particles[vertexIndex + 1].TexCood = new Short2(0f, -1f);
+                    particles[vertexIndex + 2].TexCood = new Short2(0f, 1f);
+                    particles[vertexIndex + 3].TexCood = new Short2(1f, 1f);
                 }
 
                 if (addFrontList)

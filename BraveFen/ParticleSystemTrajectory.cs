@@ -167,7 +167,7 @@ namespace BraveFen {
         #endregion
 
         #region Update and Draw
-            /// <summary>
+        /// <summary>
         /// check all active particles, and remove any that have reached
         /// the end of their lifespan.
         /// </summary>
@@ -363,7 +363,7 @@ namespace BraveFen {
         public int AddParticle(Vector3 position, Vector3 velocity, Vector3 front, Vector3 planeNormal, float scale, int connectIndex) {
             return AddParticle(position, velocity, front, planeNormal, scale, connectIndex, true);
         }
-/// <summary>
+        /// <summary>
         /// create a particle
         /// </summary>
         /// <param name="position">position</param>
@@ -531,11 +531,11 @@ namespace BraveFen {
         public int AddParticleThread(Vector3 position, Vector3 velocity, Vector3 front, Vector3 planeNormal, float scale, int connectIndex) {
             return AddParticleThread(position, velocity, front, planeNormal, scale, connectIndex, true);
         }
-/// <summary>
-/// Holds the thread event while adding, so counters and the array do not change during Draw's
-/// upload. Without threadSafe, the wait and set presumably do nothing.
-/// </summary>
-public int AddParticleThread(Vector3 position, Vector3 velocity, Vector3 front, Vector3 planeNormal, float scale, int connectIndex, bool addFrontList) {
+        /// <summary>
+        /// Holds the thread event while adding, so counters and the array do not change during
+        /// Draw's upload. Without threadSafe, the wait and set do nothing.
+        /// </summary>
+        public int AddParticleThread(Vector3 position, Vector3 velocity, Vector3 front, Vector3 planeNormal, float scale, int connectIndex, bool addFrontList) {
             ThreadEventWaitOne();
             int ret = AddParticle(position, velocity, front, planeNormal, scale, connectIndex, addFrontList);
             ThreadEventSet();
