@@ -222,9 +222,7 @@ namespace BraveFen
             }
 
             //輝度抽出用のパラメータを書き込む
-            EffectParameterCollection parameters = bloomExtractEffect.Parameters;
-
-            parameters["BloomThreshold"].SetValue(settings.BloomThreshold);
+            bloomExtractEffect.Parameters["BloomThreshold"].SetValue(settings.BloomThreshold);
 
             //
             // Pass 1: draw the scene into rendertarget 1, using a
@@ -237,7 +235,7 @@ namespace BraveFen
             {
                 // If Begin throws, the target is switched back to dstRT and the exception is
                 // passed on to the caller.
-                BraveFen.spriteBatch.Begin(SpriteSortMode.Deferred, BlendState.Opaque, null, null, null, (int)showBuffer < 0 ? null : bloomExtractEffect);
+                BraveFen.spriteBatch.Begin(SpriteSortMode.Deferred, BlendState.Opaque, null, null, null, showBuffer < IntermediateBuffer.PreBloom ? null : bloomExtractEffect);
             }
             catch
             {
@@ -255,14 +253,14 @@ namespace BraveFen
             // Pass 2: draw from rendertarget 1 into rendertarget 2,
             // using a shader to apply a horizontal gaussian blur filter.
             //
-            SetBlurEffectParameters(1.0f / (float)BraveFen.renderTarget1.Width, 0);
+            SetBlurEffectParameters(1.0f / BraveFen.renderTarget1.Width, 0);
 
             // Both blur passes take their texel step from renderTarget1's size. For a width of
             // 640, dx is 1/640, which is one texel.
             BraveFen.game.GraphicsDevice.SetRenderTarget(BraveFen.renderTarget2);
 
             // Below BlurredHorizontally, the extracted image passes through unblurred.
-            if ((int)showBuffer >= (int)IntermediateBuffer.BlurredHorizontally)
+            if (showBuffer >= IntermediateBuffer.BlurredHorizontally)
             {
                 BraveFen.spriteBatch.Begin(SpriteSortMode.Deferred, BlendState.Opaque, null, null, null, gaussianBlurEffect);
             }
@@ -279,11 +277,11 @@ namespace BraveFen
             // Pass 3: draw from rendertarget 2 back into rendertarget 1,
             // using a shader to apply a vertical gaussian blur filter.
             //
-            SetBlurEffectParameters(0, 1.0f / (float)BraveFen.renderTarget1.Height);
+            SetBlurEffectParameters(0, 1.0f / BraveFen.renderTarget1.Height);
 
             BraveFen.game.GraphicsDevice.SetRenderTarget(BraveFen.renderTarget1);
 
-            if ((int)showBuffer >= (int)IntermediateBuffer.BlurredBothWays)
+            if (showBuffer >= IntermediateBuffer.BlurredBothWays)
             {
                 BraveFen.spriteBatch.Begin(SpriteSortMode.Deferred, BlendState.Opaque, null, null, null, gaussianBlurEffect);
             }
@@ -304,17 +302,17 @@ namespace BraveFen
             BraveFen.game.GraphicsDevice.SetRenderTarget(dstRT);
 
             // BloomTexture is renderTarget1, which holds the result of pass 3 at this point.
-            EffectParameterCollection parameters2 = bloomCombineEffect.Parameters;
+            EffectParameterCollection parameters = bloomCombineEffect.Parameters;
 
-            parameters2["BloomTexture"].SetValue(BraveFen.renderTarget1);
-            parameters2["BloomIntensity"].SetValue(settings.BloomIntensity);
-            parameters2["BaseIntensity"].SetValue(settings.BaseIntensity);
-            parameters2["BloomSaturation"].SetValue(settings.BloomSaturation);
-            parameters2["BaseSaturation"].SetValue(settings.BaseSaturation);
+            parameters["BloomTexture"].SetValue(BraveFen.renderTarget1);
+            parameters["BloomIntensity"].SetValue(settings.BloomIntensity);
+            parameters["BaseIntensity"].SetValue(settings.BaseIntensity);
+            parameters["BloomSaturation"].SetValue(settings.BloomSaturation);
+            parameters["BaseSaturation"].SetValue(settings.BaseSaturation);
 
             // The combine shader is applied only at FinalResult. Otherwise the scene target is
             // copied to dstRT unchanged.
-            if ((int)showBuffer >= (int)IntermediateBuffer.FinalResult)
+            if (showBuffer >= IntermediateBuffer.FinalResult)
             {
                 BraveFen.spriteBatch.Begin(SpriteSortMode.Deferred, BlendState.Opaque, null, null, null, bloomCombineEffect);
             }

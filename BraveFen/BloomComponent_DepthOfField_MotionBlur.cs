@@ -18,7 +18,7 @@ namespace BraveFen
         /// このクラスでは、９×９のピクセル４つになるように設定しているので
         /// 他の奴よりブラーのコンスタントを大きめに設定しています。（他が8問題ではない）
         /// </summary>
-        private Vector2[] TwelveKernelBase2 = new Vector2[4]
+        private Vector2[] TwelveKernelBase = new Vector2[4]
         {
             new Vector2(1, 1),
             new Vector2(1, -1),
@@ -93,9 +93,9 @@ namespace BraveFen
             dy = blurConst / sceneRenderTarget.Height;
             // Only the first four entries of TwelveKernel are overwritten, and the rest keep their
             // earlier values.
-            for (int i = 0; i < TwelveKernelBase2.Length; i++)
+            for (int i = 0; i < TwelveKernelBase.Length; i++)
             {
-                TwelveKernel[i] = TwelveKernelBase2[i];
+                TwelveKernel[i] = TwelveKernelBase[i];
                 TwelveKernel[i].X *= dx;
                 TwelveKernel[i].Y *= dy;
             }
@@ -112,19 +112,19 @@ namespace BraveFen
             if (pixelVelocityTextureCount == 0)
             {
                 game.GraphicsDevice.SetRenderTarget(pixelVelocityTexture1);
-                game.GraphicsDevice.Clear(new Color(0, 0, 0, 0));
+                game.GraphicsDevice.Clear(Color.Transparent);
                 game.GraphicsDevice.SetRenderTarget(pixelVelocityTexture2);
-                game.GraphicsDevice.Clear(new Color(0, 0, 0, 0));
+                game.GraphicsDevice.Clear(Color.Transparent);
             }
             if (pixelVelocityTextureCount % 2 == 0)
             {
                 game.GraphicsDevice.SetRenderTarget(pixelVelocityTexture1);
-                game.GraphicsDevice.Clear(new Color(0, 0, 0, 0));
+                game.GraphicsDevice.Clear(Color.Transparent);
             }
             else
             {
                 game.GraphicsDevice.SetRenderTarget(pixelVelocityTexture2);
-                game.GraphicsDevice.Clear(new Color(0, 0, 0, 0));
+                game.GraphicsDevice.Clear(Color.Transparent);
             }
             base.Begin(gameTime);
         }

@@ -81,8 +81,8 @@ namespace BraveFen
         {
             // With a height of 720 and blurConst 4, dy is about 0.00556. A diagonal tap then lands
             // 4 pixels across and 4 down, about 5.7 pixels away.
-            float dx = blurConst / (float)sceneRenderTarget.Width;
-            float dy = blurConst / (float)sceneRenderTarget.Height;
+            float dx = blurConst / sceneRenderTarget.Width;
+            float dy = blurConst / sceneRenderTarget.Height;
 
             for (int i = 0; i < TwelveKernelBase.Length; ++i)
             {
@@ -106,9 +106,7 @@ namespace BraveFen
         public override void End(RenderTarget2D dstRT)
         {
             //輝度抽出用のパラメータを書き込む
-            EffectParameterCollection parameters = bloomExtractEffect.Parameters;
-
-            parameters["BloomThreshold"].SetValue(settings.BloomThreshold);
+            bloomExtractEffect.Parameters["BloomThreshold"].SetValue(settings.BloomThreshold);
 
             //
             // Pass 1: draw the scene into rendertarget 1, using a
@@ -118,7 +116,7 @@ namespace BraveFen
 
             // showBuffer thresholds match the base: pass N uses its shader only when showBuffer is
             // at least N.
-            BraveFen.spriteBatch.Begin(SpriteSortMode.Deferred, BlendState.Opaque, null, DepthStencilState.None, null, (int)showBuffer < 0 ? null : bloomExtractEffect);
+            BraveFen.spriteBatch.Begin(SpriteSortMode.Deferred, BlendState.Opaque, null, DepthStencilState.None, null, showBuffer < IntermediateBuffer.PreBloom ? null : bloomExtractEffect);
             BraveFen.spriteBatch.Draw(sceneRenderTarget,
                                    new Rectangle(0, 0, BraveFen.renderTarget1.Width, BraveFen.renderTarget1.Height),
                                    Color.White);
@@ -128,11 +126,11 @@ namespace BraveFen
             // Pass 2: draw from rendertarget 1 into rendertarget 2,
             // using a shader to apply a horizontal gaussian blur filter.
             //
-            SetBlurEffectParameters(1.0f / (float)BraveFen.renderTarget1.Width, 0);
+            SetBlurEffectParameters(1.0f / BraveFen.renderTarget1.Width, 0);
 
             BraveFen.game.GraphicsDevice.SetRenderTarget(BraveFen.renderTarget2);
 
-            BraveFen.spriteBatch.Begin(SpriteSortMode.Deferred, BlendState.Opaque, null, DepthStencilState.None, null, (int)showBuffer < 1 ? null : gaussianBlurEffect);
+            BraveFen.spriteBatch.Begin(SpriteSortMode.Deferred, BlendState.Opaque, null, DepthStencilState.None, null, showBuffer < IntermediateBuffer.BlurredHorizontally ? null : gaussianBlurEffect);
             BraveFen.spriteBatch.Draw(BraveFen.renderTarget1,
                                    new Rectangle(0, 0, BraveFen.renderTarget2.Width, BraveFen.renderTarget2.Height),
                                    Color.White);
@@ -142,11 +140,11 @@ namespace BraveFen
             // Pass 3: draw from rendertarget 2 back into rendertarget 1,
             // using a shader to apply a vertical gaussian blur filter.
             //
-            SetBlurEffectParameters(0, 1.0f / (float)BraveFen.renderTarget1.Height);
+            SetBlurEffectParameters(0, 1.0f / BraveFen.renderTarget1.Height);
 
             BraveFen.game.GraphicsDevice.SetRenderTarget(BraveFen.renderTarget1);
 
-            BraveFen.spriteBatch.Begin(SpriteSortMode.Deferred, BlendState.Opaque, null, DepthStencilState.None, null, (int)showBuffer < 2 ? null : gaussianBlurEffect);
+            BraveFen.spriteBatch.Begin(SpriteSortMode.Deferred, BlendState.Opaque, null, DepthStencilState.None, null, showBuffer < IntermediateBuffer.BlurredBothWays ? null : gaussianBlurEffect);
             BraveFen.spriteBatch.Draw(BraveFen.renderTarget2,
                                    new Rectangle(0, 0, BraveFen.renderTarget1.Width, BraveFen.renderTarget1.Height),
                                    Color.White);
@@ -159,17 +157,17 @@ namespace BraveFen
             //
             BraveFen.game.GraphicsDevice.SetRenderTarget(dstRT);
 
-            EffectParameterCollection parameters2 = bloomCombineEffect.Parameters;
+            EffectParameterCollection parameters = bloomCombineEffect.Parameters;
 
-            parameters2["BloomTexture"].SetValue(BraveFen.renderTarget1);
-            parameters2["BloomIntensity"].SetValue(settings.BloomIntensity);
-            parameters2["BaseIntensity"].SetValue(settings.BaseIntensity);
-            parameters2["BloomSaturation"].SetValue(settings.BloomSaturation);
-            parameters2["BaseSaturation"].SetValue(settings.BaseSaturation);
+            parameters["BloomTexture"].SetValue(BraveFen.renderTarget1);
+            parameters["BloomIntensity"].SetValue(settings.BloomIntensity);
+            parameters["BaseIntensity"].SetValue(settings.BaseIntensity);
+            parameters["BloomSaturation"].SetValue(settings.BloomSaturation);
+            parameters["BaseSaturation"].SetValue(settings.BaseSaturation);
 
             // The combine effect here runs the low-cost depth-of-field technique selected in
             // Create.
-            BraveFen.spriteBatch.Begin(SpriteSortMode.Deferred, BlendState.Opaque, null, DepthStencilState.None, null, (int)showBuffer < 3 ? null : bloomCombineEffect);
+            BraveFen.spriteBatch.Begin(SpriteSortMode.Deferred, BlendState.Opaque, null, DepthStencilState.None, null, showBuffer < IntermediateBuffer.FinalResult ? null : bloomCombineEffect);
 
             BraveFen.spriteBatch.Draw(sceneRenderTarget,
                                    new Rectangle(0, 0, BraveFen.presentationParameters.BackBufferWidth, BraveFen.presentationParameters.BackBufferHeight),

@@ -78,7 +78,7 @@ namespace BraveFen
             spriteBatch.End();
 
             // テクスチャを２枚使ってガウスぼかしを実行
-            SetBlurEffectParameters(1.0f / (float)BraveFen.renderTarget1.Width, 0);
+            SetBlurEffectParameters(1.0f / BraveFen.renderTarget1.Width, 0);
             game.GraphicsDevice.SetRenderTarget(BraveFen.renderTarget2);
             spriteBatch.Begin(SpriteSortMode.Immediate, BlendState.Opaque,
                               null, DepthStencilState.None, null,
@@ -86,7 +86,7 @@ namespace BraveFen
             spriteBatch.Draw(BraveFen.renderTarget1, new Rectangle(0, 0, BraveFen.renderTarget2.Width, BraveFen.renderTarget2.Height), Color.White);
             spriteBatch.End();
 
-            SetBlurEffectParameters(0, 1.0f / (float)BraveFen.renderTarget1.Height);
+            SetBlurEffectParameters(0, 1.0f / BraveFen.renderTarget1.Height);
             game.GraphicsDevice.SetRenderTarget(BraveFen.renderTarget1);
             spriteBatch.Begin(SpriteSortMode.Immediate, BlendState.Opaque,
                               null, DepthStencilState.None, null,

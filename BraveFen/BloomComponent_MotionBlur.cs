@@ -75,19 +75,19 @@ namespace BraveFen
             if (pixelVelocityTextureCount == 0)
             {
                 game.GraphicsDevice.SetRenderTarget(pixelVelocityTexture1);
-                game.GraphicsDevice.Clear(new Color(0, 0, 0, 0));
+                game.GraphicsDevice.Clear(Color.Transparent);
                 game.GraphicsDevice.SetRenderTarget(pixelVelocityTexture2);
-                game.GraphicsDevice.Clear(new Color(0, 0, 0, 0));
+                game.GraphicsDevice.Clear(Color.Transparent);
             }
             if (pixelVelocityTextureCount % 2 == 0)
             {
                 game.GraphicsDevice.SetRenderTarget(pixelVelocityTexture1);
-                game.GraphicsDevice.Clear(new Color(0, 0, 0, 0));
+                game.GraphicsDevice.Clear(Color.Transparent);
             }
             else
             {
                 game.GraphicsDevice.SetRenderTarget(pixelVelocityTexture2);
-                game.GraphicsDevice.Clear(new Color(0, 0, 0, 0));
+                game.GraphicsDevice.Clear(Color.Transparent);
             }
             // base.Begin runs last, so any render target it sets replaces the velocity target
             // selected above.

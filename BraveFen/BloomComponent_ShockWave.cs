@@ -32,7 +32,7 @@ namespace BraveFen
             shockWave = new ShockWave();
             parameterShockWaveTexture = bloomCombineEffect.Parameters["ShockWaveTexture"];
             // The aspect is height over width, for example 720/1280 = 0.5625.
-            bloomCombineEffect.Parameters["AspectRatioHW"].SetValue((float)sceneRenderTarget.Height / (float)sceneRenderTarget.Width);
+            bloomCombineEffect.Parameters["AspectRatioHW"].SetValue((float)sceneRenderTarget.Height / sceneRenderTarget.Width);
             shockWave.SetRenderTargetSize(sceneRenderTarget.Width, sceneRenderTarget.Height);
         }
 
@@ -92,7 +92,7 @@ namespace BraveFen
             bloomCombineEffect.CurrentTechnique = bloomCombineEffect.Techniques["BloomCombine_LowDepthOfFiled_ShockWave"];
             shockWave = new ShockWave();
             parameterShockWaveTexture = bloomCombineEffect.Parameters["ShockWaveTexture"];
-            bloomCombineEffect.Parameters["AspectRatioHW"].SetValue((float)sceneRenderTarget.Height / (float)sceneRenderTarget.Width);
+            bloomCombineEffect.Parameters["AspectRatioHW"].SetValue((float)sceneRenderTarget.Height / sceneRenderTarget.Width);
             shockWave.SetRenderTargetSize(sceneRenderTarget.Width, sceneRenderTarget.Height);
         }
 

@@ -96,37 +96,31 @@ namespace BraveFen
 
         public void Begin()
         {
-            RenderTarget2D rt = this.sceneRenderTarget;
-
-            BraveFen.game.GraphicsDevice.SetRenderTarget(rt);
+            BraveFen.game.GraphicsDevice.SetRenderTarget(this.sceneRenderTarget);
             BraveFen.game.GraphicsDevice.Clear(BraveFen.bgColor);
 
             // On the first frame both velocity targets are cleared, so the "last frame" texture
             // holds zero velocity.
             if (this.pixelVelocityTextureCount == 0)
             {
-                rt = this.pixelVelocityTexture1;
-                BraveFen.game.GraphicsDevice.SetRenderTarget(rt);
-                BraveFen.game.GraphicsDevice.Clear(new Color(0, 0, 0, 0));
+                BraveFen.game.GraphicsDevice.SetRenderTarget(this.pixelVelocityTexture1);
+                BraveFen.game.GraphicsDevice.Clear(Color.Transparent);
 
-                rt = this.pixelVelocityTexture2;
-                BraveFen.game.GraphicsDevice.SetRenderTarget(rt);
-                BraveFen.game.GraphicsDevice.Clear(new Color(0, 0, 0, 0));
+                BraveFen.game.GraphicsDevice.SetRenderTarget(this.pixelVelocityTexture2);
+                BraveFen.game.GraphicsDevice.Clear(Color.Transparent);
             }
 
             // Even counts write velocity to texture1 and odd counts to texture2. ChangePass and
             // DrawFullscreenQuad use the same parity.
             if (this.pixelVelocityTextureCount % 2 == 0)
             {
-                rt = this.pixelVelocityTexture1;
-                BraveFen.game.GraphicsDevice.SetRenderTarget(rt);
-                BraveFen.game.GraphicsDevice.Clear(new Color(0, 0, 0, 0));
+                BraveFen.game.GraphicsDevice.SetRenderTarget(this.pixelVelocityTexture1);
+                BraveFen.game.GraphicsDevice.Clear(Color.Transparent);
             }
             else
             {
-                rt = this.pixelVelocityTexture2;
-                BraveFen.game.GraphicsDevice.SetRenderTarget(rt);
-                BraveFen.game.GraphicsDevice.Clear(new Color(0, 0, 0, 0));
+                BraveFen.game.GraphicsDevice.SetRenderTarget(this.pixelVelocityTexture2);
+                BraveFen.game.GraphicsDevice.Clear(Color.Transparent);
             }
 
             // Leaves the back buffer bound. The caller picks the next target through ChangePass.

@@ -11,7 +11,7 @@ namespace BraveFen
 		
 
 		public Vector2[] TwelveKernel;
-		Vector2[] TwelveKernelBase2 ={ new Vector2(1,1), new Vector2(1,-1), new Vector2(-1,1),new Vector2(-1,-1),new Vector2(-0.5f,-0.5f),new Vector2(0.5f,0.5f)};
+		Vector2[] TwelveKernelBase ={ new Vector2(1,1), new Vector2(1,-1), new Vector2(-1,1),new Vector2(-1,-1),new Vector2(-0.5f,-0.5f),new Vector2(0.5f,0.5f)};
 		public float blurConst = 4.0f;
 		public float focalDistance = 300;
 		public float HyperFocalDistance = 0.01f;
@@ -20,7 +20,7 @@ namespace BraveFen
 		public MotionBlur_DepthofField()
 		{			
 
-			TwelveKernel = new Vector2[TwelveKernelBase2.Length];
+			TwelveKernel = new Vector2[TwelveKernelBase.Length];
 			FocalPlane = Vector4.One;
 			
 			SetDepthOfField(blurConst, focalDistance, HyperFocalDistance);
@@ -41,11 +41,11 @@ namespace BraveFen
 			float invWidth = blurConst / sceneRenderTarget.Width;
 			float invHeight = blurConst / sceneRenderTarget.Height;
 
-			for (int i = 0; i < TwelveKernelBase2.Length; i++)
+			for (int i = 0; i < TwelveKernelBase.Length; i++)
 			{
 				// Copy from the base each time so repeated calls scale the unit offsets, not
 				// already scaled ones.
-				TwelveKernel[i] = TwelveKernelBase2[i];
+				TwelveKernel[i] = TwelveKernelBase[i];
 				TwelveKernel[i].X *= invWidth;
 				TwelveKernel[i].Y *= invHeight;
 			}
