@@ -3,8 +3,6 @@ using System;
 using Microsoft     .Xna            .Framework;
 using Microsoft     .Xna            .Framework .Graphics;
 
-using MeasurementUnit    = System .Single;
-
 namespace BraveFen {
     /// <summary>
     /// Collision queries between points, segments, rays, planes, triangles, spheres, boxes,
@@ -35,7 +33,7 @@ namespace BraveFen {
                 Vector3 piko    = pLineB - pLineA;              // 正しい位置に置ける
                 // t is the projection parameter along A-B: 0 at A and 1 at B. For example,
                 // A=(0,0,0), B=(2,0,0) and pDot=(3,1,0) give t=6/4=1.5.
-                MeasurementUnit   t  = Vector3.Dot( pDot-pLineA , piko ) / piko.LengthSquared() ;
+                float   t  = Vector3.Dot( pDot-pLineA , piko ) / piko.LengthSquared() ;
                 // The point is written before the range check, so a caller still receives the foot
                 // of the perpendicular on the infinite line when the method returns false. In the
                 // example above that point is (3,0,0).
@@ -69,7 +67,7 @@ namespace BraveFen {
         /// produces NaN components.
         /// </summary>
         public static void Ray_Dot( ref Vector3 pRayA, ref Vector3 pRayDirA, ref Vector3 pDot, out Vector3 pResultP ) {
-            MeasurementUnit t = Vector3.Dot( pDot - pRayA, pRayDirA ) / pRayDirA.LengthSquared();
+            float t = Vector3.Dot( pDot - pRayA, pRayDirA ) / pRayDirA.LengthSquared();
             pResultP = pRayA + pRayDirA * t;
 
             return;
@@ -92,22 +90,22 @@ namespace BraveFen {
 
                 double	aa		= u.LengthSquared();	// always >= 0
                 double	bb		= v.LengthSquared();	// always >= 0
-                MeasurementUnit	ab		= Vector3.Dot( u, v );
-                MeasurementUnit	ac		= Vector3.Dot( w, u );
-                MeasurementUnit	bc		= Vector3.Dot( w, v );
+                float	ab		= Vector3.Dot( u, v );
+                float	ac		= Vector3.Dot( w, u );
+                float	bc		= Vector3.Dot( w, v );
                 // d is the determinant aa*bb-ab². It is 0 only when the two segments are parallel.
                 // aa and bb are held in double, so this subtraction is done in double precision.
                 double		    d		= aa*bb-Math.Pow( ab, 2 );// always >= 0
 
-                MeasurementUnit	s,t;
+                float	s,t;
                 // For parallel segments no unique closest pair exists. The method returns the two
                 // end points and false, so a caller must not treat these points as nearest.
                 if (d == 0) { pResultAP = pLineAB; pResultBP = pLineBB; return false;
                 }   else {
                 // s = (bb*ac - ab*bc)/d and t = (ab*ac - aa*bc)/d come from minimising |w + t*v -
                 // s*u|². The casts back to float happen after the division in double.
-                s		= (MeasurementUnit) ((bb*ac - ab*bc)/ d);	// AP
-                t		= (MeasurementUnit) ((ab*ac - aa*bc)/ d);	// BP
+                s		= (float) ((bb*ac - ab*bc)/ d);	// AP
+                t		= (float) ((ab*ac - aa*bc)/ d);	// BP
                 // Both points are written before the range checks, so a caller still gets the
                 // closest points of the infinite lines when the method returns false.
                 pResultAP	= pLineAA + s*u;
@@ -169,12 +167,12 @@ namespace BraveFen {
 
             double aa = u.LengthSquared();	// always >= 0
             double bb = v.LengthSquared();	// always >= 0
-            MeasurementUnit ab = Vector3.Dot( u, v );
-            MeasurementUnit ac = Vector3.Dot( w, u );
-            MeasurementUnit bc = Vector3.Dot( w, v );
+            float ab = Vector3.Dot( u, v );
+            float ac = Vector3.Dot( w, u );
+            float bc = Vector3.Dot( w, v );
             double d    = aa*bb-Math.Pow( ab, 2 );// always >= 0
 
-            MeasurementUnit s, t;
+            float s, t;
             // For parallel or zero-length directions the origins are returned, with false.
             if (d == 0) {
                 pResultAP = pRayA;
@@ -182,8 +180,8 @@ namespace BraveFen {
                 return false;
             }
             else {
-                s       = (MeasurementUnit) ((bb*ac - ab*bc)/ d);	// AP
-                t       = (MeasurementUnit) ((ab*ac - aa*bc)/ d);	// BP
+                s       = (float) ((bb*ac - ab*bc)/ d);	// AP
+                t       = (float) ((ab*ac - aa*bc)/ d);	// BP
                 pResultAP   = pRayA + s * u;
                 pResultBP   = pRayB + t * v;
                 return true;
@@ -195,14 +193,14 @@ namespace BraveFen {
         /// </summary>
         public static bool Line_Plane( ref Vector3 pLineA , ref Vector3 pLineB , ref Vector3 planePos , ref Vector3 planeNormal , out Vector3 pResultP ) {
             Vector3 apos;
-            MeasurementUnit dot;
+            float dot;
             Vector3 pos0;
-            MeasurementUnit num;
-            MeasurementUnit t;
+            float num;
+            float t;
 
             Vector3 bpos;
-            MeasurementUnit rdot;
-            MeasurementUnit rt;
+            float rdot;
+            float rt;
             // Intersection of segment A-B with the plane through planePos with normal planeNormal.
             // The normal is assumed to be unit length only where distances matter; the parameter t
             // itself is scale-free.
@@ -215,7 +213,7 @@ namespace BraveFen {
                 if ( dot > 0 ) {
                     pos0	= planePos - pLineA;			// 多角形から攻撃ベクトルを引いてマイナスにする。要するにAB間の距離
                     num	= Vector3.Dot( pos0 , planeNormal );	// ポリゴンとの正確な距離を求める
-                    t	= (MeasurementUnit)num / dot;				// 目標距離
+                    t	= num / dot;				// 目標距離
                     pResultP = new Vector3( pLineA.X + apos.X * t , pLineA.Y + apos.Y * t , pLineA.Z + apos.Z * t );
                     // The point is always written. The method returns true only when the crossing
                     // lies between A and B, ends included.
@@ -256,11 +254,11 @@ namespace BraveFen {
         /// the origin also returns true.
         /// </summary>
         public static bool Ray_Plane( ref Vector3 pRayPosition , ref Vector3 pRayDirection , ref Vector3 planePos , ref Vector3 planeNormal , out Vector3 pResultP ) {
-            MeasurementUnit dot = Vector3.Dot( pRayDirection, planeNormal );
+            float dot = Vector3.Dot( pRayDirection, planeNormal );
             if ( dot > 0 ) {
                 Vector3 pos0	    = planePos - pRayPosition;			// 多角形から攻撃ベクトルを引いてマイナスにする。要するにTritestAB間の距離
-                MeasurementUnit num = Vector3.Dot( pos0 , planeNormal );	        // ポリゴンとの正確な距離を求める
-                MeasurementUnit t	= num / dot;				                    // 目標距離
+                float num = Vector3.Dot( pos0 , planeNormal );	        // ポリゴンとの正確な距離を求める
+                float t	= num / dot;				                    // 目標距離
                 pResultP = new Vector3( pRayPosition.X + pRayDirection.X * t , pRayPosition.Y + pRayDirection.Y * t , pRayPosition.Z + pRayDirection.Z * t );
                 return true;
             }
@@ -269,8 +267,8 @@ namespace BraveFen {
                 dot = Vector3.Dot( pRayDirection , -planeNormal );
 
                 Vector3 pos0 	= planePos - pRayPosition;
-                MeasurementUnit num = Vector3.Dot( pos0 , -planeNormal );
-                MeasurementUnit t   = num / dot;
+                float num = Vector3.Dot( pos0 , -planeNormal );
+                float t   = num / dot;
                 pResultP = new Vector3( pRayPosition.X + pRayDirection.X * t , pRayPosition.Y + pRayDirection.Y * t , pRayPosition.Z + pRayDirection.Z * t );
                 return true;
             }
@@ -300,7 +298,7 @@ namespace BraveFen {
         /// branch.
         /// </summary>
         public static bool Line_Sphere( ref Vector3 v0 , ref Vector3 v1 , ref Vector3 sPos , float sRadius , out Vector3 resultP ) {
-            MeasurementUnit	len;
+            float	len;
             if ( v0 != v1 ) {
                 Vector3 lineDir , vv0 , vv1;
                 Vector3.Subtract(ref v1, ref v0, out lineDir);	// 線分V0,V1と球O
@@ -313,8 +311,8 @@ namespace BraveFen {
                 Vector3.Subtract(ref sPos, ref v1, out vv1);	// 球がV1に近いかどうかチェック
 				
                 // t projects the centre onto the segment: 0 at v0 and 1 at v1.
-                MeasurementUnit	t = Vector3.Dot( vv0, lineDir ) / len;
-                MeasurementUnit	r = sRadius * sRadius;
+                float	t = Vector3.Dot( vv0, lineDir ) / len;
+                float	r = sRadius * sRadius;
 
                 // The early rejection applies only when both end points lie outside the sphere and
                 // the projection is off the segment. If either end point is inside, the code falls
@@ -341,7 +339,7 @@ namespace BraveFen {
                 // used above, so a point exactly on the surface misses here.
                 resultP = v0;
 
-                MeasurementUnit	dl = Vector3.Distance( v0, sPos );
+                float	dl = Vector3.Distance( v0, sPos );
                 return dl < sRadius;
             }
         }
@@ -409,11 +407,11 @@ namespace BraveFen {
             resultP = Vector3.Zero;
 
             Vector3 pvec    = Vector3.Cross( dir , edge2 );
-            MeasurementUnit   det     = Vector3.Dot( edge1 , pvec );
+            float   det     = Vector3.Dot( edge1 , pvec );
 
             /* if determinant is near zero, ray lies in plane of triangle */
             Vector3 tvec , qvec;
-            MeasurementUnit   t , u , v;
+            float   t , u , v;
             // The 0.001 threshold rejects nearly parallel rays. It is absolute, so it depends on
             // the triangle's size and the length of dir: scaling the scene by 10 scales det by
             // 1000.
@@ -440,7 +438,7 @@ namespace BraveFen {
             }
             else  return false; /* ray is parallell to the plane of the triangle */
 
-            MeasurementUnit	inv_det	= 1.0f / det;
+            float	inv_det	= 1.0f / det;
             // t is not limited to positive values, so an intersection behind Orig is also returned
             // as true. Callers that need a forward-only hit must check the result themselves.
             t = Vector3.Dot( edge2 , qvec );
@@ -476,7 +474,7 @@ namespace BraveFen {
                 } else {
                     vertex.X	= bMin.X;
                 }
-                MeasurementUnit aa , bb;
+                float aa , bb;
                 // aa is non-zero here. l0 lies outside this slab and l1 is not beyond the same
                 // face, so the segment's extent along the axis cannot be zero.
                 aa		= l1.X - l0.X;
@@ -502,7 +500,7 @@ namespace BraveFen {
                 } else {
                     vertex.Y	= bMin.Y;
                 }
-                MeasurementUnit aa , bb;
+                float aa , bb;
                 aa		= l1.Y - l0.Y;
                 bb		= vertex.Y - l0.Y;
                 vertex.X	= l0.X + bb * ( l1.X - l0.X ) / aa;
@@ -526,7 +524,7 @@ namespace BraveFen {
                 } else {
                     vertex.Z	= bMin.Z;
                 }
-                MeasurementUnit aa , bb;
+                float aa , bb;
                 aa		= l1.Z - l0.Z;
                 bb		= vertex.Z - l0.Z;
                 vertex.X	= l0.X + bb * ( l1.X - l0.X ) / aa;
@@ -592,20 +590,20 @@ namespace BraveFen {
                 // l0 lies inside when its projection lands on the axis within the cap span and it
                 // is within the radius.
                 if ( Line_Dot( ref c0, ref c1, ref l0, out resultBP ) ) {
-                    MeasurementUnit dl = Vector3.Distance( resultBP, l0 );
+                    float dl = Vector3.Distance( resultBP, l0 );
                     if ( dl < cRadius ) {
                         resultAP = l0;
                         Vector3 nearP;
                         // When both end points are inside, the one closer to the axis is reported.
                         if ( Line_Dot( ref c0, ref c1, ref l1, out nearP ) ) {
-                            MeasurementUnit dll = Vector3.Distance( nearP, l1 );
+                            float dll = Vector3.Distance( nearP, l1 );
                             if ( dll < dl ) { resultAP = l1; resultBP = nearP; }
                         }
                         return true;
                     }
                 }
                 if ( Line_Dot( ref c0, ref c1, ref l1, out resultBP ) ) {
-                    MeasurementUnit dl = Vector3.Distance( resultBP, l1 );
+                    float dl = Vector3.Distance( resultBP, l1 );
                     if ( dl < cRadius ) {
                         resultAP = l1;
                         return true;
@@ -623,7 +621,7 @@ namespace BraveFen {
             else if ( l0!= l1 ) {
                 resultBP = c0;
                 if ( Line_Dot( ref l0, ref l1, ref c0, out resultAP ) ) {
-                    MeasurementUnit t = Vector3.Distance( c0 , resultAP );
+                    float t = Vector3.Distance( c0 , resultAP );
                     if ( t < cRadius ) { return true; }
                 }
             }
@@ -659,7 +657,7 @@ namespace BraveFen {
                 if ( Line_Sphere( ref l0, ref l1, ref c0, cRadius, out resultAP ) ) {
                     // Line_Sphere returns the unclamped projection, so this second distance check
                     // can reject a hit that it reported.
-                    MeasurementUnit t = Vector3.Distance( c0 , resultAP );
+                    float t = Vector3.Distance( c0 , resultAP );
                     if ( t < cRadius ) { return true; }
                 }
             }
@@ -685,7 +683,7 @@ namespace BraveFen {
         /// </summary>
         public static bool Sphere_Triangle( ref Vector3 sphereCenter , float sphereRadius , ref Vector3 v0 , ref Vector3 v1 , ref Vector3 v2 , ref Vector3 planeNormal , out Vector3 posP ) {
             // 球と平面の距離を算出
-            MeasurementUnit distance	= Dot_Plane( ref sphereCenter , ref v0 , ref planeNormal  );
+            float distance	= Dot_Plane( ref sphereCenter , ref v0 , ref planeNormal  );
 
             // 表面位置
             posP	= sphereCenter - planeNormal * distance;
@@ -729,10 +727,10 @@ namespace BraveFen {
         /// AABB
         /// 平面上の押し出し距離を得る
         /// </summary>
-        public static bool AABB_Plane( ref AABB aabb , ref Vector3 planePos , ref Vector3 planeNormal , out MeasurementUnit length ) {
+        public static bool AABB_Plane( ref AABB aabb , ref Vector3 planePos , ref Vector3 planeNormal , out float length ) {
             //平面と矩形が重なっているかどうか
             length	= 0;
-            MeasurementUnit	s	= 0;
+            float	s	= 0;
             for ( int i = 0 ; i < 3 ; i ++ ) {
                 Vector3 v	= Vector3.Zero;
                 switch ( i ) {
@@ -749,12 +747,12 @@ namespace BraveFen {
                         v *= aabb.lengthZ;
                         break;
                 }
-                MeasurementUnit	e;
+                float	e;
                 Vector3.Dot( ref v , ref planeNormal , out e );
                 // For example, half-sizes (1,2,3) and the normal (0,1,0) give s=2.
                 s		+= Math.Abs( e );
             }
-            MeasurementUnit	t	= 0;
+            float	t	= 0;
             Vector3	w	= aabb.pos - planePos;
             // t is the signed distance from the box centre to the plane.
             Vector3.Dot( ref w , ref planeNormal , out t );
@@ -772,7 +770,7 @@ namespace BraveFen {
             // counts as a miss.
             return Math.Abs(t) - s < 0;
         }
-        public static bool AABB_Triangle( ref AABB aabb , ref Vector3 v0 , ref Vector3 v1 , ref Vector3 v2 , out MeasurementUnit length ) {
+        public static bool AABB_Triangle( ref AABB aabb , ref Vector3 v0 , ref Vector3 v1 , ref Vector3 v2 , out float length ) {
             Vector3 planeNormal;
             PlaneNormal( ref v0 , ref v1 , ref v2 , out planeNormal );
 
@@ -785,7 +783,7 @@ namespace BraveFen {
         /// 平面判定DONE
         /// 三角内部 DOT判定
         /// </summary>
-        public static bool AABB_Triangle( ref AABB aabb , ref Vector3 v0 , ref Vector3 v1 , ref Vector3 v2 , ref Vector3 planeNormal , out MeasurementUnit length ) {
+        public static bool AABB_Triangle( ref AABB aabb , ref Vector3 v0 , ref Vector3 v1 , ref Vector3 v2 , ref Vector3 planeNormal , out float length ) {
             //平面と矩形が重なっているかを最初に調べる
             bool hitResult	= AABB_Plane( ref aabb , ref v0 , ref planeNormal , out length );
             if ( ! hitResult ) {
@@ -826,10 +824,10 @@ namespace BraveFen {
         /// OBB
         /// 平面上の押し出し距離を得る
         /// </summary>
-        public static bool OBB_Plane( ref OBB obb , ref Vector3 planePos , ref Vector3 planeNormal , out MeasurementUnit length ) {
+        public static bool OBB_Plane( ref OBB obb , ref Vector3 planePos , ref Vector3 planeNormal , out float length ) {
             //平面と矩形が重なっているかどうか
             length	= 0;
-            MeasurementUnit	s	= 0;
+            float	s	= 0;
             for ( int i = 0 ; i < 3 ; i ++ ) {
                 Vector3 v;
                 switch ( i ) {
@@ -845,11 +843,11 @@ namespace BraveFen {
                     default :
                         throw (new SystemException());
                 }
-                MeasurementUnit	e;
+                float	e;
                 Vector3.Dot( ref v , ref planeNormal , out e );
                 s		+= Math.Abs( e );
             }
-            MeasurementUnit	t	= 0;
+            float	t	= 0;
             Vector3	w	= obb.pos - planePos;
             Vector3.Dot( ref w , ref planeNormal , out t );
             if ( t > 0 ) {
@@ -867,7 +865,7 @@ namespace BraveFen {
         // 平面判定DONE
         // 三角内部 DOT判定
         /// </summary>
-        public static bool OBB_Triangle( ref OBB obb , ref Vector3 v0 , ref Vector3 v1 , ref Vector3 v2 , ref Vector3 planeNormal , out MeasurementUnit length ) {
+        public static bool OBB_Triangle( ref OBB obb , ref Vector3 v0 , ref Vector3 v1 , ref Vector3 v2 , ref Vector3 planeNormal , out float length ) {
             //平面と矩形が重なっているかを最初に調べる
             bool hitResult	= OBB_Plane( ref obb , ref v0 , ref planeNormal , out length );
             if ( ! hitResult ) {
@@ -886,7 +884,7 @@ namespace BraveFen {
             }
             return false;
         }
-        public static bool OBB_Triangle( ref OBB obb , ref Vector3 v0 , ref Vector3 v1 , ref Vector3 v2 , out MeasurementUnit length ) {
+        public static bool OBB_Triangle( ref OBB obb , ref Vector3 v0 , ref Vector3 v1 , ref Vector3 v2 , out float length ) {
             Vector3 planeNormal;
             PlaneNormal( ref v0 , ref v1 , ref v2 , out planeNormal );
 
@@ -905,38 +903,38 @@ namespace BraveFen {
             Vector3 rotPoint	= new Vector3( Vector3.Dot( point , obbA.rotnormalX ) , Vector3.Dot( point , obbA.rotnormalY ) , Vector3.Dot( point , obbA.rotnormalZ ) );
 
             // 座標軸を共有する際、辺の直交ベクトルを算出する
-            MeasurementUnit	va_vb_X;
+            float	va_vb_X;
             // Rotation matrix entries between the two frames. va_vb_* are A.X·B.{X,Y,Z}, vb_va_*
             // are A.Y·B.{X,Y,Z}, and vc_va_* are A.Z·B.{X,Y,Z}.
             Vector3.Dot( ref obbA.rotnormalX , ref obbB.rotnormalX , out va_vb_X );
-            MeasurementUnit	va_vb_Y;
+            float	va_vb_Y;
             Vector3.Dot( ref obbA.rotnormalX , ref obbB.rotnormalY , out va_vb_Y );
-            MeasurementUnit	va_vb_Z;
+            float	va_vb_Z;
             Vector3.Dot( ref obbA.rotnormalX , ref obbB.rotnormalZ , out va_vb_Z );
-            MeasurementUnit	vb_va_X;
+            float	vb_va_X;
             Vector3.Dot( ref obbA.rotnormalY , ref obbB.rotnormalX , out vb_va_X );
-            MeasurementUnit	vb_va_Y;
+            float	vb_va_Y;
             Vector3.Dot( ref obbA.rotnormalY , ref obbB.rotnormalY , out vb_va_Y );
-            MeasurementUnit	vb_va_Z;
+            float	vb_va_Z;
             Vector3.Dot( ref obbA.rotnormalY , ref obbB.rotnormalZ , out vb_va_Z );
-            MeasurementUnit	vc_va_X;
+            float	vc_va_X;
             Vector3.Dot( ref obbA.rotnormalZ , ref obbB.rotnormalX , out vc_va_X );
-            MeasurementUnit	vc_va_Y;
+            float	vc_va_Y;
             Vector3.Dot( ref obbA.rotnormalZ , ref obbB.rotnormalY , out vc_va_Y );
-            MeasurementUnit	vc_va_Z;
+            float	vc_va_Z;
             Vector3.Dot( ref obbA.rotnormalZ , ref obbB.rotnormalZ , out vc_va_Z );
 
             // 5.4
 
             // A.x ベクトルの場合
-            MeasurementUnit	aaa		= obbA.lengthX;
+            float	aaa		= obbA.lengthX;
             // On axis A.X, B's projected radius is the sum of its half-sizes times |cos| against
             // that axis. For example, B rotated 45° about Z with half-sizes (1,1,1) gives
             // 0.707+0.707+0 ≈ 1.41.
-            MeasurementUnit	bbb		=	  obbB.lengthX * Math.Abs( va_vb_X )
+            float	bbb		=	  obbB.lengthX * Math.Abs( va_vb_X )
                 + obbB.lengthY * Math.Abs( va_vb_Y )
                 + obbB.lengthZ * Math.Abs( va_vb_Z );
-            MeasurementUnit	p		= Math.Abs( rotPoint.X );
+            float	p		= Math.Abs( rotPoint.X );
             if ( p > aaa + bbb ) return false;
 
             // B Y
@@ -1059,10 +1057,10 @@ namespace BraveFen {
         /// OBB_EX
         /// 平面上の押し出し距離を得る
         /// </summary>
-        public static bool OBB_EX_Plane( ref OBB_EX obb , ref Vector3 planePos , ref Vector3 planeNormal , out MeasurementUnit length ) {
+        public static bool OBB_EX_Plane( ref OBB_EX obb , ref Vector3 planePos , ref Vector3 planeNormal , out float length ) {
             //平面と矩形が重なっているかどうか
             length	= 0;
-            MeasurementUnit	s	= 0;
+            float	s	= 0;
             for ( int i = 0 ; i < 3 ; i ++ ) {
                 Vector3 v;
                 switch ( i ) {
@@ -1078,11 +1076,11 @@ namespace BraveFen {
                     default :
                         throw (new SystemException());
                 }
-                MeasurementUnit	e;
+                float	e;
                 Vector3.Dot( ref v , ref planeNormal , out e );
                 s		+= Math.Abs( e );
             }
-            MeasurementUnit	t	= 0;
+            float	t	= 0;
             Vector3	w	= obb.pos - planePos;
             Vector3.Dot( ref w , ref planeNormal , out t );
             if ( t > 0 ) {
@@ -1100,7 +1098,7 @@ namespace BraveFen {
         /// 平面判定DONE
         /// 三角内部 DOT判定
         /// </summary>
-        public static bool OBB_EX_Triangle( ref OBB_EX obb , ref Vector3 v0 , ref Vector3 v1 , ref Vector3 v2 , ref Vector3 planeNormal , out MeasurementUnit length ) {
+        public static bool OBB_EX_Triangle( ref OBB_EX obb , ref Vector3 v0 , ref Vector3 v1 , ref Vector3 v2 , ref Vector3 planeNormal , out float length ) {
             //平面と矩形が重なっているかを最初に調べる
             bool hitResult	= OBB_EX_Plane( ref obb , ref v0 , ref planeNormal , out length );
             if ( ! hitResult ) {
@@ -1117,7 +1115,7 @@ namespace BraveFen {
             }
             return false;
         }
-        public static bool OBB_EX_Triangle( ref OBB_EX obb , ref Vector3 v0 , ref Vector3 v1 , ref Vector3 v2 , out MeasurementUnit length ) {
+        public static bool OBB_EX_Triangle( ref OBB_EX obb , ref Vector3 v0 , ref Vector3 v1 , ref Vector3 v2 , out float length ) {
             Vector3 planeNormal;
             PlaneNormal( ref v0 , ref v1 , ref v2 , out planeNormal );
 
@@ -1136,33 +1134,33 @@ namespace BraveFen {
             Vector3 rotPoint	= new Vector3( Vector3.Dot( point , obbA.rotnormalX ) , Vector3.Dot( point , obbA.rotnormalY ) , Vector3.Dot( point , obbA.rotnormalZ ) );
 
             // 座標軸を共有する際、辺の直交ベクトルを算出する
-            MeasurementUnit	va_vb_X;
+            float	va_vb_X;
             Vector3.Dot( ref obbA.rotnormalX , ref obbB.rotnormalX , out va_vb_X );
-            MeasurementUnit	va_vb_Y;
+            float	va_vb_Y;
             Vector3.Dot( ref obbA.rotnormalX , ref obbB.rotnormalY , out va_vb_Y );
-            MeasurementUnit	va_vb_Z;
+            float	va_vb_Z;
             Vector3.Dot( ref obbA.rotnormalX , ref obbB.rotnormalZ , out va_vb_Z );
-            MeasurementUnit	vb_va_X;
+            float	vb_va_X;
             Vector3.Dot( ref obbA.rotnormalY , ref obbB.rotnormalX , out vb_va_X );
-            MeasurementUnit	vb_va_Y;
+            float	vb_va_Y;
             Vector3.Dot( ref obbA.rotnormalY , ref obbB.rotnormalY , out vb_va_Y );
-            MeasurementUnit	vb_va_Z;
+            float	vb_va_Z;
             Vector3.Dot( ref obbA.rotnormalY , ref obbB.rotnormalZ , out vb_va_Z );
-            MeasurementUnit	vc_va_X;
+            float	vc_va_X;
             Vector3.Dot( ref obbA.rotnormalZ , ref obbB.rotnormalX , out vc_va_X );
-            MeasurementUnit	vc_va_Y;
+            float	vc_va_Y;
             Vector3.Dot( ref obbA.rotnormalZ , ref obbB.rotnormalY , out vc_va_Y );
-            MeasurementUnit	vc_va_Z;
+            float	vc_va_Z;
             Vector3.Dot( ref obbA.rotnormalZ , ref obbB.rotnormalZ , out vc_va_Z );
 
             // 5.4
 
             // A.x ベクトルの場合
-            MeasurementUnit	aaa		= obbA.lengthX;
-            MeasurementUnit	bbb		=	  obbB.lengthX * Math.Abs( va_vb_X )
+            float	aaa		= obbA.lengthX;
+            float	bbb		=	  obbB.lengthX * Math.Abs( va_vb_X )
                 + obbB.lengthY * Math.Abs( va_vb_Y )
                 + obbB.lengthZ * Math.Abs( va_vb_Z );
-            MeasurementUnit	p		= Math.Abs( rotPoint.X );
+            float	p		= Math.Abs( rotPoint.X );
             if ( p > aaa + bbb ) return false;
 
             // B Y
@@ -1293,12 +1291,12 @@ namespace BraveFen {
             // The normal is left unnormalised. Only the signs of the distances, and ratios between
             // them, are used later.
             Vector3.Cross( ref edge1 , ref edge2 , out normalV );
-            MeasurementUnit planeV;
+            float planeV;
             Vector3.Dot( ref normalV , ref V0 , out planeV );
             planeV	= - planeV;
 
             // 三角形Uの頂点とVの平面との符号付き距離
-            MeasurementUnit du0 , du1 , du2;
+            float du0 , du1 , du2;
             Vector3.Dot( ref normalV , ref U0 , out du0 );
             du0	+= planeV;
             Vector3.Dot( ref normalV , ref U1 , out du1 );
@@ -1306,8 +1304,8 @@ namespace BraveFen {
             Vector3.Dot( ref normalV , ref U2 , out du2 );
             du2	+= planeV;
 
-            MeasurementUnit du0du1	= du0 * du1;
-            MeasurementUnit du0du2	= du0 * du2;
+            float du0du1	= du0 * du1;
+            float du0du2	= du0 * du2;
             // All three products positive means every U vertex is strictly on the same side of V's
             // plane. A vertex lying on the plane (0) keeps the test going.
             if ( du0du1 > 0 && du0du2 > 0 ) {
@@ -1319,12 +1317,12 @@ namespace BraveFen {
             Vector3.Subtract( ref U2 , ref U0 , out edge2 );
             Vector3 normalU;
             Vector3.Cross( ref edge1 , ref edge2 , out normalU );
-            MeasurementUnit planeU;
+            float planeU;
             Vector3.Dot( ref normalU , ref U0 , out planeU );
             planeU	= - planeU;
 
             // 三角形Vの頂点とUの平面との符号付き距離
-            MeasurementUnit dv0 , dv1 , dv2;
+            float dv0 , dv1 , dv2;
             Vector3.Dot( ref normalU , ref V0 , out dv0 );
             dv0	+= planeU;
             Vector3.Dot( ref normalU , ref V1 , out dv1 );
@@ -1332,8 +1330,8 @@ namespace BraveFen {
             Vector3.Dot( ref normalU , ref V2 , out dv2 );
             dv2	+= planeU;
 
-            MeasurementUnit dv0dv1	= dv0 * dv1;
-            MeasurementUnit dv0dv2	= dv0 * dv2;
+            float dv0dv1	= dv0 * dv1;
+            float dv0dv2	= dv0 * dv2;
             if ( dv0dv1 > 0 && dv0dv2 > 0 ) {
                 return false;
             }
@@ -1343,10 +1341,10 @@ namespace BraveFen {
             // Direction of the line where the two planes meet. Projecting onto its largest
             // component turns the interval computation into a 1-D problem without a square root.
             Vector3.Cross( ref normalV , ref normalU , out lineDir );
-            MeasurementUnit maxAxis	= Math.Abs( lineDir.X );
+            float maxAxis	= Math.Abs( lineDir.X );
             short index	= 0;
-            MeasurementUnit absY	= Math.Abs( lineDir.Y );
-            MeasurementUnit absZ	= Math.Abs( lineDir.Z );
+            float absY	= Math.Abs( lineDir.Y );
+            float absZ	= Math.Abs( lineDir.Z );
             if ( absY > maxAxis ) {
                 maxAxis	= absY;
                 index	= 1;
@@ -1356,7 +1354,7 @@ namespace BraveFen {
                 index	= 2;
             }
 
-            MeasurementUnit vp0 , vp1 , vp2 , up0 , up1 , up2;
+            float vp0 , vp1 , vp2 , up0 , up1 , up2;
             switch ( index ) {
                 case 0 :
                     vp0	= V0.X; vp1	= V1.X; vp2	= V2.X;
@@ -1375,7 +1373,7 @@ namespace BraveFen {
             }
 
             // 交線上の区間
-            MeasurementUnit isectV0 , isectV1 , isectU0 , isectU1;
+            float isectV0 , isectV1 , isectU0 , isectU1;
             // COMPUTE_INTERVALS returns 1 when all three distances are 0, which means the
             // triangles lie in one plane. That case is handed to the 2-D test.
             if ( COMPUTE_INTERVALS( vp0 , vp1 , vp2 , dv0 , dv1 , dv2 , dv0dv1 , dv0dv2 , out isectV0 , out isectV1 ) == 1 ) {
@@ -1625,7 +1623,7 @@ namespace BraveFen {
             // fails.
             axis.Normalize();
             Vector3 origin	= ( cylinder.posA + cylinder.posB ) * 0.5f;
-            MeasurementUnit height	= Vector3.Distance( cylinder.posB , cylinder.posA );
+            float height	= Vector3.Distance( cylinder.posB , cylinder.posA );
             Vector3 basisU , basisV;
             GenerateComplementBasis( out basisU , out basisV , ref axis );
 
@@ -1693,11 +1691,11 @@ namespace BraveFen {
             Vector2 q0	= new Vector2( sorted0.X , sorted0.Y );
             Vector2 q1	= new Vector2( sorted1.X , sorted1.Y );
             Vector2 q2	= new Vector2( sorted2.X , sorted2.Y );
-            MeasurementUnit h0	= sorted0.Z;
-            MeasurementUnit h1	= sorted1.Z;
-            MeasurementUnit h2	= sorted2.Z;
+            float h0	= sorted0.Z;
+            float h1	= sorted1.Z;
+            float h2	= sorted2.Z;
 
-            MeasurementUnit half	= 0.5f * height;
+            float half	= 0.5f * height;
             // The triangle lies wholly below or wholly above the slab.
             if ( h2 < - half || h0 > half ) {
                 return false;
@@ -1707,7 +1705,7 @@ namespace BraveFen {
                 return DiskOverlapsPolygon3( ref q0 , ref q1 , ref q2 , ref cylinder );
             }
 
-            MeasurementUnit t , numMin , numMax , inv1 , inv2;
+            float t , numMin , numMax , inv1 , inv2;
             Vector2 p0 , p1 , p2 , p3 , p4;
             // h0 lies below the slab. The nested cases follow from where h1 and h2 fall relative
             // to ±half.
@@ -1831,14 +1829,14 @@ namespace BraveFen {
         /// wに直交する2軸を作成
         /// </summary>
         private static void GenerateComplementBasis( out Vector3 u , out Vector3 v , ref Vector3 w ) {
-            MeasurementUnit invLength;
+            float invLength;
             if ( Math.Abs( w.X ) >= Math.Abs( w.Y ) ) {
-                invLength	= (MeasurementUnit) ( 1.0 / Math.Sqrt( w.X * w.X + w.Z * w.Z ) );
+                invLength	= (float) ( 1.0 / Math.Sqrt( w.X * w.X + w.Z * w.Z ) );
                 u	= new Vector3( - w.Z * invLength , 0 , w.X * invLength );
                 v	= new Vector3( w.Y * u.Z , w.Z * u.X - w.X * u.Z , - w.Y * u.X );
                 return;
             }
-            invLength	= (MeasurementUnit) ( 1.0 / Math.Sqrt( w.Y * w.Y + w.Z * w.Z ) );
+            invLength	= (float) ( 1.0 / Math.Sqrt( w.Y * w.Y + w.Z * w.Z ) );
             u	= new Vector3( 0 , w.Z * invLength , - w.Y * invLength );
             v	= new Vector3( w.Y * u.Z - w.Z * u.Y , - w.X * u.Z , w.X * u.Y );
         }
@@ -1857,13 +1855,13 @@ namespace BraveFen {
         /// distance is compared, squared: cross² &lt;= |dir|²·r².
         /// </summary>
         private static bool DiskOverlapsSegment( ref Vector2 Q0 , ref Vector2 Q1 , ref Cylinder cylinder ) {
-            MeasurementUnit sqrRadius	= cylinder.radius * cylinder.radius;
+            float sqrRadius	= cylinder.radius * cylinder.radius;
             Vector2 dir	= Q0 - Q1;
-            MeasurementUnit dot	= Vector2.Dot( Q0 , dir );
+            float dot	= Vector2.Dot( Q0 , dir );
             if ( dot <= 0 ) {
                 return Vector2.Dot( Q0 , Q0 ) <= sqrRadius;
             }
-            MeasurementUnit sqrLength	= Vector2.Dot( dir , dir );
+            float sqrLength	= Vector2.Dot( dir , dir );
             if ( dot >= sqrLength ) {
                 return Vector2.Dot( Q1 , Q1 ) <= sqrRadius;
             }
@@ -1882,7 +1880,7 @@ namespace BraveFen {
             for ( int i0 = 2 , i1 = 0 ; i1 < 3 ; i0 = i1 ++ ) {
                 Vector2 pA	= ( i0 == 0 ) ? Q0 : ( i0 == 1 ) ? Q1 : Q2;
                 Vector2 pB	= ( i1 == 0 ) ? Q0 : ( i1 == 1 ) ? Q1 : Q2;
-                MeasurementUnit dot	= pA.X * ( pA.Y - pB.Y ) - pA.Y * ( pA.X - pB.X );
+                float dot	= pA.X * ( pA.Y - pB.Y ) - pA.Y * ( pA.X - pB.X );
                 if ( dot > 0 ) {
                     positive ++;
                 }
@@ -1910,7 +1908,7 @@ namespace BraveFen {
             for ( int i0 = 3 , i1 = 0 ; i1 < 4 ; i0 = i1 ++ ) {
                 Vector2 pA	= ( i0 == 0 ) ? Q0 : ( i0 == 1 ) ? Q1 : ( i0 == 2 ) ? Q2 : Q3;
                 Vector2 pB	= ( i1 == 0 ) ? Q0 : ( i1 == 1 ) ? Q1 : ( i1 == 2 ) ? Q2 : Q3;
-                MeasurementUnit dot	= pA.X * ( pA.Y - pB.Y ) - pA.Y * ( pA.X - pB.X );
+                float dot	= pA.X * ( pA.Y - pB.Y ) - pA.Y * ( pA.X - pB.X );
                 if ( dot > 0 ) {
                     positive ++;
                 }
@@ -1937,7 +1935,7 @@ namespace BraveFen {
             for ( int i0 = 4 , i1 = 0 ; i1 < 5 ; i0 = i1 ++ ) {
                 Vector2 pA	= ( i0 == 0 ) ? Q0 : ( i0 == 1 ) ? Q1 : ( i0 == 2 ) ? Q2 : ( i0 == 3 ) ? Q3 : Q4;
                 Vector2 pB	= ( i1 == 0 ) ? Q0 : ( i1 == 1 ) ? Q1 : ( i1 == 2 ) ? Q2 : ( i1 == 3 ) ? Q3 : Q4;
-                MeasurementUnit dot	= pA.X * ( pA.Y - pB.Y ) - pA.Y * ( pA.X - pB.X );
+                float dot	= pA.X * ( pA.Y - pB.Y ) - pA.Y * ( pA.X - pB.X );
                 if ( dot > 0 ) {
                     positive ++;
                 }
@@ -1961,17 +1959,17 @@ namespace BraveFen {
         /// <summary>
         /// 平面(法線)とDotの判定
         /// </summary>
-        public static MeasurementUnit Dot_Plane( Vector3 pos , Vector3 planePos , Vector3 planeNormal ) {
+        public static float Dot_Plane( Vector3 pos , Vector3 planePos , Vector3 planeNormal ) {
             return Dot_Plane( ref pos, ref planePos, ref planeNormal );
         }
         /// <summary>
         /// Signed distance from pos to the plane. It is an actual distance only when planeNormal is
         /// unit length.
         /// </summary>
-        public static MeasurementUnit Dot_Plane( ref Vector3 pos , ref Vector3 planePos , ref Vector3 planeNormal ) {
+        public static float Dot_Plane( ref Vector3 pos , ref Vector3 planePos , ref Vector3 planeNormal ) {
             Vector3 distance;
             Vector3.Subtract( ref pos , ref planePos , out distance );
-            MeasurementUnit	dot;
+            float	dot;
             Vector3.Dot( ref distance , ref planeNormal , out dot );
             return dot;
         }
@@ -1980,7 +1978,7 @@ namespace BraveFen {
         /// ポリゴン(三角形)とDotの判定
         /// </summary>
         public static bool Dot_Triangle( ref Vector3 pos , ref Vector3 v0 , ref Vector3 v1 , ref Vector3 v2 , ref Vector3 planeNormal ) {
-            MeasurementUnit	dot;
+            float	dot;
             Vector3	planeNormalTemp;
             PlaneNormal( ref pos , ref v1 , ref v2 , out planeNormalTemp );
             // PlaneNormal normalises, and when pos lies on an edge the cross product is zero.
@@ -2022,7 +2020,7 @@ namespace BraveFen {
             // The point must lie strictly inside the radius and between the two caps. The caps
             // come from Line_Dot's [0,1] range.
             if ( Line_Dot( ref c0, ref c1, ref d0, out resultP ) ) {
-                MeasurementUnit t = Vector3.Distance( d0 , resultP );
+                float t = Vector3.Distance( d0 , resultP );
                 if ( t < cRadius ) { return true; }
             }
             return false;
@@ -2050,7 +2048,7 @@ namespace BraveFen {
         /// </summary>
         public static bool Dot_Sphere(
             ref Vector3 d0 , ref Vector3 s0 , float sRadius ) {
-            MeasurementUnit	t = Vector3.Distance( d0 , s0 );
+            float	t = Vector3.Distance( d0 , s0 );
             return t < sRadius;
         }
 
@@ -2072,7 +2070,7 @@ namespace BraveFen {
             if ( capsulePosAA != capsulePosAB && capsulePosBA != capsulePosBB ) {
                 // The comparison uses the squared sum of radii, so the tests below need no square
                 // roots.
-                MeasurementUnit sqr = (MeasurementUnit) Math.Pow( capsuleARadius + capsuleBRadius , 2 );
+                float sqr = (float) Math.Pow( capsuleARadius + capsuleBRadius , 2 );
                 // When the segment-to-segment closest pair is interior to both segments, it is the
                 // true minimum distance.
                 if ( Line_Line( ref capsulePosAA , ref capsulePosAB , ref capsulePosBA , ref capsulePosBB , out aP , out bP ) ) {
@@ -2160,7 +2158,7 @@ namespace BraveFen {
             ref Vector3 b1, ref Vector3 b2 , out Vector3 aP , out Vector3 bP ) {
             if ( capsulePosAA != capsulePosAB && b1 != b2 ) {
                 // Only the capsule radius counts here, because the line has no thickness.
-                MeasurementUnit sqr = (MeasurementUnit) Math.Pow( capsuleRadius , 2 );
+                float sqr = (float) Math.Pow( capsuleRadius , 2 );
                 if ( Line_Line( ref capsulePosAA , ref capsulePosAB , ref b1 , ref b2 , out aP , out bP ) ) {
                     Vector3 p = bP - aP;
                     if ( p.LengthSquared() <= sqr ) { return true; }
@@ -2236,11 +2234,11 @@ namespace BraveFen {
                 Vector3 vec	= sphereB0.Center - sphereA.Center;
                 // t projects the sphere centre onto the capsule axis. Outside [0,1], the
                 // end-sphere tests above have already decided the result.
-                MeasurementUnit	t	= Vector3.Dot( sphereB.Center - sphereA.Center, vec ) / vec.LengthSquared();
+                float	t	= Vector3.Dot( sphereB.Center - sphereA.Center, vec ) / vec.LengthSquared();
                 aP	= sphereA.Center + vec * t;
                 if ( t < 0 ) { return false; }
                 if ( t > 1 ) { return false; }
-                MeasurementUnit	lll	= ( aP - sphereB.Center ).Length();
+                float	lll	= ( aP - sphereB.Center ).Length();
                 // Strict <, while BoundingSphere.Intersects above accepts touching.
                 return ( lll < sphereA.Radius + sphereB.Radius );
             }
@@ -2281,7 +2279,7 @@ namespace BraveFen {
                 // the shift direction even when it lies off the segment.
                 Line_Dot( ref capsulePosAA, ref capsulePosAB, ref center , out dotLine );
                 Vector3 lengthPos	= center - dotLine;
-                MeasurementUnit length	= lengthPos.Length();
+                float length	= lengthPos.Length();
                 // If the box centre lies on the axis, no direction can be taken, so the segment is
                 // tested unshifted.
                 if ( length > 0 ) {
@@ -2392,7 +2390,7 @@ namespace BraveFen {
             ref Vector3 cylinderPosBA , ref Vector3 cylinderPosBB , float cylinderRadiusB ,
             out Vector3 aP , out Vector3 bP ) {
             if ( cylinderPosAA != cylinderPosAB && cylinderPosBA != cylinderPosBB ) {
-                MeasurementUnit sqr = (MeasurementUnit) Math.Pow( cylinderRadiusA + cylinderRadiusB , 2 );
+                float sqr = (float) Math.Pow( cylinderRadiusA + cylinderRadiusB , 2 );
                 // AB間	AC間	CD間	BD間に衝突判定があれば
                 if ( Line_Line( ref cylinderPosAA , ref cylinderPosAB , ref cylinderPosBA , ref cylinderPosBB , out aP , out bP ) ) {
                     Vector3 p = bP - aP;
@@ -2601,7 +2599,7 @@ namespace BraveFen {
             // Cylinder against capsule. It follows the Cylinder_Cylinder checks, with extra
             // end-sphere checks using the capsule radius.
             if ( cylinderPosAA != cylinderPosAB && capsulePosBA != capsulePosBB ) {
-                MeasurementUnit sqr = (MeasurementUnit) Math.Pow( cylinderRadiusA + capsuleRadiusB , 2 );
+                float sqr = (float) Math.Pow( cylinderRadiusA + capsuleRadiusB , 2 );
                 if ( Line_Line( ref cylinderPosAA , ref cylinderPosAB , ref capsulePosBA , ref capsulePosBB , out aP , out bP ) ) {
                     Vector3 p = bP - aP;
                     if ( p.LengthSquared() <= sqr ) { return true; }
@@ -2630,7 +2628,7 @@ namespace BraveFen {
                 }
                 Vector3 pe = capsulePosBA - cylinderPosAA;
                 if ( pe.LengthSquared() <= sqr ) {
-                    MeasurementUnit t = pe.Length();
+                    float t = pe.Length();
                     pe.Normalize();
                     Vector3 aaa = cylinderPosAA - cylinderPosAB;
                     aaa.Normalize();
@@ -2652,7 +2650,7 @@ namespace BraveFen {
                 }
                 Vector3 pf = capsulePosBA - cylinderPosAB;
                 if ( pf.LengthSquared() <= sqr ) {
-                    MeasurementUnit t = pf.Length();
+                    float t = pf.Length();
                     pf.Normalize();
                     Vector3 aaa = cylinderPosAA - cylinderPosAB;
                     aaa.Normalize();
@@ -2675,7 +2673,7 @@ namespace BraveFen {
 
                 Vector3 pg = capsulePosBB - cylinderPosAA;
                 if ( pg.LengthSquared() <= sqr ) {
-                    MeasurementUnit t = pg.Length();
+                    float t = pg.Length();
                     pg.Normalize();
                     Vector3 aaa = cylinderPosAA - cylinderPosAB;
                     aaa.Normalize();
@@ -2697,7 +2695,7 @@ namespace BraveFen {
                 }
                 Vector3 ph = capsulePosBB - cylinderPosAB;
                 if ( ph.LengthSquared() <= sqr ) {
-                    MeasurementUnit t = ph.Length();
+                    float t = ph.Length();
                     ph.Normalize();
                     Vector3 aaa = cylinderPosAA - cylinderPosAB;
                     aaa.Normalize();
@@ -2746,25 +2744,25 @@ namespace BraveFen {
             // so a cap region is treated like a capsule side.
             if ( cylinderPosAA != cylinderPosAB ) {
                 Vector3 p	= cylinderPosAB - cylinderPosAA;
-                MeasurementUnit	t	= Vector3.Dot( sphereB.Center - cylinderPosAA , p ) / p.LengthSquared();
+                float	t	= Vector3.Dot( sphereB.Center - cylinderPosAA , p ) / p.LengthSquared();
                 aP	= cylinderPosAA + p * t;
                 if ( t < 0 ) {
                     // aP is the projection, so this measures how far past the end it lies along
                     // the axis.
                     Vector3 vectorDot	= cylinderPosAA - aP;	// 円柱と線分の距離
-                    MeasurementUnit	lll	= vectorDot.Length();
+                    float	lll	= vectorDot.Length();
                     if ( lll > sphereB.Radius ) {
                         return false;
                     }
                 }
                 else if ( t > 1 ) {
                     Vector3 vectorDot	= cylinderPosAB - aP;	// 円柱と線分の距離
-                    MeasurementUnit	lll	= vectorDot.Length();
+                    float	lll	= vectorDot.Length();
                     if ( lll > sphereB.Radius ) {
                         return false;
                     }
                 }
-                MeasurementUnit	len	= ( aP - sphereB.Center ).Length();
+                float	len	= ( aP - sphereB.Center ).Length();
                 // Strict <, so a touch is a miss.
                 return ( len < cylinderRadius + sphereB.Radius );
             }
@@ -2795,7 +2793,7 @@ namespace BraveFen {
                 Vector3 dotLine;
                 Line_Dot( ref capsulePosAA, ref capsulePosAB, ref center , out dotLine );
                 Vector3 lengthPos	= center - dotLine;
-                MeasurementUnit length	= lengthPos.Length();
+                float length	= lengthPos.Length();
                 if ( length > 0 ) {
                     lengthPos.Normalize();
                 }
@@ -2822,7 +2820,7 @@ namespace BraveFen {
         /// </summary>
         public static bool Sphere_Triangle( ref BoundingSphere sphere , ref Vector3 v0 , ref Vector3 v1 , ref Vector3 v2 , ref Vector3 planeNormal , out Vector3 posP ) {
             // 球と平面の距離を算出
-            MeasurementUnit distance	= Dot_Plane( ref sphere.Center , ref v0 , ref planeNormal  );
+            float distance	= Dot_Plane( ref sphere.Center , ref v0 , ref planeNormal  );
 
             // 表面位置
             posP	= sphere.Center - planeNormal * distance;
@@ -2925,13 +2923,13 @@ namespace BraveFen {
         /// <summary>
         /// AからBになる回転
         /// </summary>
-        public static void GetA2BRotate( ref Vector3 vecA, ref Vector3 vecB , out Vector3 axis , out MeasurementUnit radian ) {
-            MeasurementUnit	cos		= Vector3.Dot( vecA, vecB );	// 内積
+        public static void GetA2BRotate( ref Vector3 vecA, ref Vector3 vecB , out Vector3 axis , out float radian ) {
+            float	cos		= Vector3.Dot( vecA, vecB );	// 内積
             axis	= Vector3.Cross( vecA, vecB );			// 外積
-            MeasurementUnit	sin		= axis.Length();			// 外積の大きさ=sinθ
+            float	sin		= axis.Length();			// 外積の大きさ=sinθ
             if ( sin > 0 ) {
                 // Atan2 of sin and cos covers 0..π without the precision loss of acos near 0 or π.
-                radian	= (MeasurementUnit) Math.Atan2( sin, cos );
+                radian	= (float) Math.Atan2( sin, cos );
                 axis.Normalize();
             }
             else if ( cos >= 0 ) {
@@ -2950,11 +2948,11 @@ namespace BraveFen {
         }
         public static void GetA2BRotate( ref Vector3 vecA, ref Vector3 vecB , out Quaternion rotate ) {
             Vector3	axis;
-            MeasurementUnit	radian;
+            float	radian;
             GetA2BRotate( ref vecA , ref vecB , out axis , out radian );
             rotate	= Quaternion.CreateFromAxisAngle( axis , radian );
         }
-        public static void GetA2BRotate( Vector3 vecA, Vector3 vecB , out Vector3 axis , out MeasurementUnit radian ) {
+        public static void GetA2BRotate( Vector3 vecA, Vector3 vecB , out Vector3 axis , out float radian ) {
             GetA2BRotate( ref vecA , ref vecB , out axis , out radian );
         }
         public static void GetA2BRotate( Vector3 vecA, Vector3 vecB , out Quaternion rotate ) {
@@ -2965,26 +2963,26 @@ namespace BraveFen {
         /// negative Z mirrors the angle across π/2. For example, X=1 with Z=0 gives π/2. X must be
         /// in [-1,1], or Asin returns NaN.
         /// </summary>
-        public static MeasurementUnit GetYRotate( float vecX, float vecZ ) {
-            MeasurementUnit	rot	= 0;
+        public static float GetYRotate( float vecX, float vecZ ) {
+            float	rot	= 0;
             if ( vecZ >= 0 ) {
-                rot	= (MeasurementUnit) Math.Asin( vecX );
+                rot	= (float) Math.Asin( vecX );
             }
             else {
-                rot	= (MeasurementUnit) ( Math.PI - Math.Asin( vecX ) );
+                rot	= (float) ( Math.PI - Math.Asin( vecX ) );
             }
             return rot;
         }
         /// <summary>
         /// Same construction for the vertical angle, using Y and Z.
         /// </summary>
-        public static MeasurementUnit GetXRotate( float vecY, float vecZ ) {
-            MeasurementUnit	rot	= 0;
+        public static float GetXRotate( float vecY, float vecZ ) {
+            float	rot	= 0;
             if ( vecZ >= 0 ) {
-                rot	= (MeasurementUnit) Math.Asin( vecY );
+                rot	= (float) Math.Asin( vecY );
             }
             else {
-                rot	= (MeasurementUnit) ( Math.PI - Math.Asin( vecY ) );
+                rot	= (float) ( Math.PI - Math.Asin( vecY ) );
             }
             return rot;
         }
@@ -3012,7 +3010,7 @@ namespace BraveFen {
         /// </summary>
         public struct Sphere {
             public Vector3	pos;						// !< 中心位置
-            public MeasurementUnit	radius;				// !< 半径
+            public float	radius;				// !< 半径
 
             public Sphere( float posX , float posY , float posZ , float fRadius ) {
                 pos		= new Vector3( posX , posY , posZ );
@@ -3038,7 +3036,7 @@ namespace BraveFen {
         public struct Cylinder {
             public Vector3	posA;						// !< 始点
             public Vector3	posB;						// !< 終点
-            public MeasurementUnit	radius;				// !< 半径
+            public float	radius;				// !< 半径
 
             public Cylinder( float posAX , float posAY , float posAZ , float posBX , float posBY , float posBZ , float fRadius ) {
                 posA	= new Vector3( posAX , posAY , posAZ );
@@ -3068,7 +3066,7 @@ namespace BraveFen {
         public struct Capsule {
             public Vector3	posA;						// !< 始点
             public Vector3	posB;						// !< 終点
-            public MeasurementUnit	radius;				// !< 半径
+            public float	radius;				// !< 半径
 
             public Capsule( float posAX , float posAY , float posAZ , float posBX , float posBY , float posBZ , float fRadius ) {
                 posA	= new Vector3( posAX , posAY , posAZ );
@@ -3097,9 +3095,9 @@ namespace BraveFen {
         /// </summary>
         public struct AABB {
             public Vector3	pos;						// !< 中心位置
-            public MeasurementUnit	lengthX;					// !< X形状
-            public MeasurementUnit	lengthY;					// !< Y形状
-            public MeasurementUnit	lengthZ;					// !< Z形状
+            public float	lengthX;					// !< X形状
+            public float	lengthY;					// !< Y形状
+            public float	lengthZ;					// !< Z形状
 
             public BoundingSphere boundingSphere;				// !< 球のバウンディング
             public BoundingBox boundingBox;						// !< 箱のバウンディング
@@ -3298,9 +3296,9 @@ namespace BraveFen {
         /// </summary>
         public struct OBB {
             public Vector3	pos;						// !< 中心位置
-            public MeasurementUnit	lengthX;					// !< X形状
-            public MeasurementUnit	lengthY;					// !< Y形状
-            public MeasurementUnit	lengthZ;					// !< Z形状
+            public float	lengthX;					// !< X形状
+            public float	lengthY;					// !< Y形状
+            public float	lengthZ;					// !< Z形状
 
             public BoundingSphere boundingSphere;				// !< 球のバウンディング
             public BoundingBox boundingBox;						// !< 箱のバウンディング
@@ -3507,9 +3505,9 @@ namespace BraveFen {
         /// </summary>
         public struct OBB_EX {
             public Vector3	pos;						// !< 中心位置
-            public MeasurementUnit	lengthX;					// !< X形状
-            public MeasurementUnit	lengthY;					// !< Y形状
-            public MeasurementUnit	lengthZ;					// !< Z形状
+            public float	lengthX;					// !< X形状
+            public float	lengthY;					// !< Y形状
+            public float	lengthZ;					// !< Z形状
 
             public BoundingSphere boundingSphere;				// !< 球のバウンディング
             public BoundingBox boundingBox;						// !< 箱のバウンディング
@@ -3555,8 +3553,8 @@ namespace BraveFen {
             public Vector3 rotnormalZ;
 
             // 上部補正用
-            public MeasurementUnit xLeftTopOffset;
-            public MeasurementUnit xRightTopOffset;
+            public float xLeftTopOffset;
+            public float xRightTopOffset;
 
             public OBB_EX( OBB_EX src ) {
                 this = src;
