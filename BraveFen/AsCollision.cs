@@ -397,9 +397,8 @@ namespace BraveFen {
             );
         }
         /// <summary>
-        /// Möller–Trumbore intersection of a ray with a triangle. u and v stay scaled by det until
-        /// the end, so the range checks are made against det and no division is needed before a hit
-        /// is known.
+        /// Möller–Trumbore intersection of a ray with a triangle. u and v stay scaled by det, so
+        /// the range checks are made against det and no division is needed before a hit is known.
         /// </summary>
         public static bool Ray_Triangle( ref Vector3 Orig , ref Vector3 dir , ref Vector3 v0 , ref Vector3 v1 , ref Vector3 v2 , ref Vector3 planeNormal , out Vector3 resultP ) {
             Vector3 edge1   = v1 - v0;
@@ -443,10 +442,6 @@ namespace BraveFen {
             // as true. Callers that need a forward-only hit must check the result themselves.
             t = Vector3.Dot( edge2 , qvec );
             t *= inv_det;
-            // u and v are rescaled, but nothing reads them afterwards. Only resultP leaves the
-            // method.
-            u *= inv_det;
-            v *= inv_det;
             resultP = Orig + dir * t;
 
             return true;
@@ -640,14 +635,14 @@ namespace BraveFen {
         public static bool Line_Capsule( ref Vector3 l0 , ref Vector3 l1 , ref Vector3 c0 , ref Vector3 c1 , float cRadius, out Vector3 resultAP, out Vector3 resultBP ) {
             if ( l0 != l1 && c0 != c1 ) {
                 if ( Line_Cylinder( ref l0, ref l1, ref c0, ref c1, cRadius, out resultAP, out resultBP ) ) { return true; }
-                Vector3 ttttt;
-                if ( Line_Sphere( ref l0, ref l1, ref c0, cRadius, out ttttt ) ) {
-                    resultAP    = ttttt;
+                Vector3 hitP;
+                if ( Line_Sphere( ref l0, ref l1, ref c0, cRadius, out hitP ) ) {
+                    resultAP    = hitP;
                     resultBP    = c0;
                     return true;
                 }
-                if ( Line_Sphere( ref l0, ref l1, ref c1, cRadius, out ttttt ) ) {
-                    resultAP    = ttttt;
+                if ( Line_Sphere( ref l0, ref l1, ref c1, cRadius, out hitP ) ) {
+                    resultAP    = hitP;
                     resultBP    = c1;
                     return true;
                 }
@@ -927,127 +922,127 @@ namespace BraveFen {
             // 5.4
 
             // A.x ベクトルの場合
-            float	aaa		= obbA.lengthX;
+            float	ra		= obbA.lengthX;
             // On axis A.X, B's projected radius is the sum of its half-sizes times |cos| against
             // that axis. For example, B rotated 45° about Z with half-sizes (1,1,1) gives
             // 0.707+0.707+0 ≈ 1.41.
-            float	bbb		=	  obbB.lengthX * Math.Abs( va_vb_X )
+            float	rb		=	  obbB.lengthX * Math.Abs( va_vb_X )
                 + obbB.lengthY * Math.Abs( va_vb_Y )
                 + obbB.lengthZ * Math.Abs( va_vb_Z );
             float	p		= Math.Abs( rotPoint.X );
-            if ( p > aaa + bbb ) return false;
+            if ( p > ra + rb ) return false;
 
             // B Y
-            aaa		= obbA.lengthY;
-            bbb		=	  obbB.lengthX * Math.Abs( vb_va_X )
+            ra		= obbA.lengthY;
+            rb		=	  obbB.lengthX * Math.Abs( vb_va_X )
                 + obbB.lengthY * Math.Abs( vb_va_Y )
                 + obbB.lengthZ * Math.Abs( vb_va_Z );
             p		= Math.Abs( rotPoint.Y );
-            if ( p > aaa + bbb ) return false;
+            if ( p > ra + rb ) return false;
 
             // C Z
-            aaa		= obbA.lengthZ;
-            bbb		=	  obbB.lengthX * Math.Abs( vc_va_X )
+            ra		= obbA.lengthZ;
+            rb		=	  obbB.lengthX * Math.Abs( vc_va_X )
                 + obbB.lengthY * Math.Abs( vc_va_Y )
                 + obbB.lengthZ * Math.Abs( vc_va_Z );
             p		= Math.Abs( rotPoint.Z );
-            if ( p > aaa + bbb ) return false;
+            if ( p > ra + rb ) return false;
 
             // a X
-            aaa		=	  obbA.lengthX * Math.Abs( va_vb_X )
+            ra		=	  obbA.lengthX * Math.Abs( va_vb_X )
                 + obbA.lengthY * Math.Abs( vb_va_X )
                 + obbA.lengthZ * Math.Abs( vc_va_X );
-            bbb		= obbB.lengthX;
+            rb		= obbB.lengthX;
             p		= Math.Abs( rotPoint.X * va_vb_X + rotPoint.Y * vb_va_X + rotPoint.Z * vc_va_X );
-            if ( p > aaa + bbb ) return false;
+            if ( p > ra + rb ) return false;
 
             // b Y
-            aaa		=	  obbA.lengthX * Math.Abs( va_vb_Y )
+            ra		=	  obbA.lengthX * Math.Abs( va_vb_Y )
                 + obbA.lengthY * Math.Abs( vb_va_Y )
                 + obbA.lengthZ * Math.Abs( vc_va_Y );
-            bbb		= obbB.lengthY;
+            rb		= obbB.lengthY;
             p		= Math.Abs( rotPoint.X * va_vb_Y + rotPoint.Y * vb_va_Y + rotPoint.Z * vc_va_Y );
-            if ( p > aaa + bbb ) return false;
+            if ( p > ra + rb ) return false;
 
             // c Z
-            aaa		=	  obbA.lengthX * Math.Abs( va_vb_Z )
+            ra		=	  obbA.lengthX * Math.Abs( va_vb_Z )
                 + obbA.lengthY * Math.Abs( vb_va_Z )
                 + obbA.lengthZ * Math.Abs( vc_va_Z );
-            bbb		= obbB.lengthZ;
+            rb		= obbB.lengthZ;
             p		= Math.Abs( rotPoint.X * va_vb_Z + rotPoint.Y * vb_va_Z + rotPoint.Z * vc_va_Z );
-            if ( p > aaa + bbb ) return false;
+            if ( p > ra + rb ) return false;
 
             // A x B
-            aaa		=	  obbA.lengthY * Math.Abs( vc_va_X )
+            ra		=	  obbA.lengthY * Math.Abs( vc_va_X )
                 + obbA.lengthZ * Math.Abs( vb_va_X );
-            bbb		=	  obbB.lengthY * Math.Abs( va_vb_Z )
+            rb		=	  obbB.lengthY * Math.Abs( va_vb_Z )
                 + obbB.lengthZ * Math.Abs( va_vb_Y );
             p		= Math.Abs( rotPoint.Z * vb_va_X - rotPoint.Y * vc_va_X );
-            if ( p > aaa + bbb ) return false;
+            if ( p > ra + rb ) return false;
 
             // A x C
-            aaa		=	  obbA.lengthY * Math.Abs( vc_va_Y )
+            ra		=	  obbA.lengthY * Math.Abs( vc_va_Y )
                 + obbA.lengthZ * Math.Abs( vb_va_Y );
-            bbb		=	  obbB.lengthX * Math.Abs( va_vb_Z )
+            rb		=	  obbB.lengthX * Math.Abs( va_vb_Z )
                 + obbB.lengthZ * Math.Abs( va_vb_X );
             p		= Math.Abs( rotPoint.Z * vb_va_Y - rotPoint.Y * vc_va_Y );
-            if ( p > aaa + bbb ) return false;
+            if ( p > ra + rb ) return false;
 
             // A x D
-            aaa		=	  obbA.lengthY * Math.Abs( vc_va_Z )
+            ra		=	  obbA.lengthY * Math.Abs( vc_va_Z )
                 + obbA.lengthZ * Math.Abs( vb_va_Z );
-            bbb		=	  obbB.lengthX * Math.Abs( va_vb_Y )
+            rb		=	  obbB.lengthX * Math.Abs( va_vb_Y )
                 + obbB.lengthY * Math.Abs( va_vb_X );
             p		= Math.Abs( rotPoint.Z * vb_va_Z - rotPoint.Y * vc_va_Z );
-            if ( p > aaa + bbb ) return false;
+            if ( p > ra + rb ) return false;
 
             // B x A
-            aaa		=	  obbA.lengthX * Math.Abs( vc_va_X )
+            ra		=	  obbA.lengthX * Math.Abs( vc_va_X )
                 + obbA.lengthZ * Math.Abs( va_vb_X );
-            bbb		=	  obbB.lengthY * Math.Abs( vb_va_Z )
+            rb		=	  obbB.lengthY * Math.Abs( vb_va_Z )
                 + obbB.lengthZ * Math.Abs( vb_va_Y );
             p		= Math.Abs( rotPoint.X * vc_va_X - rotPoint.Z * va_vb_X );
-            if ( p > aaa + bbb ) return false;
+            if ( p > ra + rb ) return false;
 
             // B x C
-            aaa		=	  obbA.lengthX * Math.Abs( vc_va_Y )
+            ra		=	  obbA.lengthX * Math.Abs( vc_va_Y )
                 + obbA.lengthZ * Math.Abs( va_vb_Y );
-            bbb		=	  obbB.lengthX * Math.Abs( vb_va_Z )
+            rb		=	  obbB.lengthX * Math.Abs( vb_va_Z )
                 + obbB.lengthZ * Math.Abs( vb_va_X );
             p		= Math.Abs( rotPoint.X * vc_va_Y - rotPoint.Z * va_vb_Y );
-            if ( p > aaa + bbb ) return false;
+            if ( p > ra + rb ) return false;
 
             // B x D
-            aaa		=	  obbA.lengthX * Math.Abs( vc_va_Z )
+            ra		=	  obbA.lengthX * Math.Abs( vc_va_Z )
                 + obbA.lengthZ * Math.Abs( va_vb_Z );
-            bbb		=	  obbB.lengthX * Math.Abs( vb_va_Y )
+            rb		=	  obbB.lengthX * Math.Abs( vb_va_Y )
                 + obbB.lengthY * Math.Abs( vb_va_X );
             p		= Math.Abs( rotPoint.X * vc_va_Z - rotPoint.Z * va_vb_Z );
-            if ( p > aaa + bbb ) return false;
+            if ( p > ra + rb ) return false;
 
             // C x A
-            aaa		=	  obbA.lengthX * Math.Abs( vb_va_X )
+            ra		=	  obbA.lengthX * Math.Abs( vb_va_X )
                 + obbA.lengthY * Math.Abs( va_vb_X );
-            bbb		=	  obbB.lengthY * Math.Abs( vc_va_Z )
+            rb		=	  obbB.lengthY * Math.Abs( vc_va_Z )
                 + obbB.lengthZ * Math.Abs( vc_va_Y );
             p		= Math.Abs( rotPoint.Y * va_vb_X - rotPoint.X * vb_va_X );
-            if ( p > aaa + bbb ) return false;
+            if ( p > ra + rb ) return false;
 
             // C Y
-            aaa		=	  obbA.lengthX * Math.Abs( vb_va_Y )
+            ra		=	  obbA.lengthX * Math.Abs( vb_va_Y )
                 + obbA.lengthY * Math.Abs( va_vb_Y );
-            bbb		=	  obbB.lengthX * Math.Abs( vc_va_Z )
+            rb		=	  obbB.lengthX * Math.Abs( vc_va_Z )
                 + obbB.lengthZ * Math.Abs( vc_va_X );
             p		= Math.Abs( rotPoint.Y * va_vb_Y - rotPoint.X * vb_va_Y );
-            if ( p > aaa + bbb ) return false;
+            if ( p > ra + rb ) return false;
 
             // C Z
-            aaa		=	  obbA.lengthX * Math.Abs( vb_va_Z )
+            ra		=	  obbA.lengthX * Math.Abs( vb_va_Z )
                 + obbA.lengthY * Math.Abs( va_vb_Z );
-            bbb		=	  obbB.lengthX * Math.Abs( vc_va_Y )
+            rb		=	  obbB.lengthX * Math.Abs( vc_va_Y )
                 + obbB.lengthY * Math.Abs( vc_va_X );
             p		= Math.Abs( rotPoint.Y * va_vb_Z - rotPoint.X * vb_va_Z );
-            if ( p > aaa + bbb ) return false;
+            if ( p > ra + rb ) return false;
 
             // No separating axis was found, so the boxes overlap.
             return true;
@@ -1156,124 +1151,124 @@ namespace BraveFen {
             // 5.4
 
             // A.x ベクトルの場合
-            float	aaa		= obbA.lengthX;
-            float	bbb		=	  obbB.lengthX * Math.Abs( va_vb_X )
+            float	ra		= obbA.lengthX;
+            float	rb		=	  obbB.lengthX * Math.Abs( va_vb_X )
                 + obbB.lengthY * Math.Abs( va_vb_Y )
                 + obbB.lengthZ * Math.Abs( va_vb_Z );
             float	p		= Math.Abs( rotPoint.X );
-            if ( p > aaa + bbb ) return false;
+            if ( p > ra + rb ) return false;
 
             // B Y
-            aaa		= obbA.lengthY;
-            bbb		=	  obbB.lengthX * Math.Abs( vb_va_X )
+            ra		= obbA.lengthY;
+            rb		=	  obbB.lengthX * Math.Abs( vb_va_X )
                 + obbB.lengthY * Math.Abs( vb_va_Y )
                 + obbB.lengthZ * Math.Abs( vb_va_Z );
             p		= Math.Abs( rotPoint.Y );
-            if ( p > aaa + bbb ) return false;
+            if ( p > ra + rb ) return false;
 
             // C Z
-            aaa		= obbA.lengthZ;
-            bbb		=	  obbB.lengthX * Math.Abs( vc_va_X )
+            ra		= obbA.lengthZ;
+            rb		=	  obbB.lengthX * Math.Abs( vc_va_X )
                 + obbB.lengthY * Math.Abs( vc_va_Y )
                 + obbB.lengthZ * Math.Abs( vc_va_Z );
             p		= Math.Abs( rotPoint.Z );
-            if ( p > aaa + bbb ) return false;
+            if ( p > ra + rb ) return false;
 
             // a X
-            aaa		=	  obbA.lengthX * Math.Abs( va_vb_X )
+            ra		=	  obbA.lengthX * Math.Abs( va_vb_X )
                 + obbA.lengthY * Math.Abs( vb_va_X )
                 + obbA.lengthZ * Math.Abs( vc_va_X );
-            bbb		= obbB.lengthX;
+            rb		= obbB.lengthX;
             p		= Math.Abs( rotPoint.X * va_vb_X + rotPoint.Y * vb_va_X + rotPoint.Z * vc_va_X );
-            if ( p > aaa + bbb ) return false;
+            if ( p > ra + rb ) return false;
 
             // b Y
-            aaa		=	  obbA.lengthX * Math.Abs( va_vb_Y )
+            ra		=	  obbA.lengthX * Math.Abs( va_vb_Y )
                 + obbA.lengthY * Math.Abs( vb_va_Y )
                 + obbA.lengthZ * Math.Abs( vc_va_Y );
-            bbb		= obbB.lengthY;
+            rb		= obbB.lengthY;
             p		= Math.Abs( rotPoint.X * va_vb_Y + rotPoint.Y * vb_va_Y + rotPoint.Z * vc_va_Y );
-            if ( p > aaa + bbb ) return false;
+            if ( p > ra + rb ) return false;
 
             // c Z
-            aaa		=	  obbA.lengthX * Math.Abs( va_vb_Z )
+            ra		=	  obbA.lengthX * Math.Abs( va_vb_Z )
                 + obbA.lengthY * Math.Abs( vb_va_Z )
                 + obbA.lengthZ * Math.Abs( vc_va_Z );
-            bbb		= obbB.lengthZ;
+            rb		= obbB.lengthZ;
             p		= Math.Abs( rotPoint.X * va_vb_Z + rotPoint.Y * vb_va_Z + rotPoint.Z * vc_va_Z );
-            if ( p > aaa + bbb ) return false;
+            if ( p > ra + rb ) return false;
 
             // A x B
-            aaa		=	  obbA.lengthY * Math.Abs( vc_va_X )
+            ra		=	  obbA.lengthY * Math.Abs( vc_va_X )
                 + obbA.lengthZ * Math.Abs( vb_va_X );
-            bbb		=	  obbB.lengthY * Math.Abs( va_vb_Z )
+            rb		=	  obbB.lengthY * Math.Abs( va_vb_Z )
                 + obbB.lengthZ * Math.Abs( va_vb_Y );
             p		= Math.Abs( rotPoint.Z * vb_va_X - rotPoint.Y * vc_va_X );
-            if ( p > aaa + bbb ) return false;
+            if ( p > ra + rb ) return false;
 
             // A x C
-            aaa		=	  obbA.lengthY * Math.Abs( vc_va_Y )
+            ra		=	  obbA.lengthY * Math.Abs( vc_va_Y )
                 + obbA.lengthZ * Math.Abs( vb_va_Y );
-            bbb		=	  obbB.lengthX * Math.Abs( va_vb_Z )
+            rb		=	  obbB.lengthX * Math.Abs( va_vb_Z )
                 + obbB.lengthZ * Math.Abs( va_vb_X );
             p		= Math.Abs( rotPoint.Z * vb_va_Y - rotPoint.Y * vc_va_Y );
-            if ( p > aaa + bbb ) return false;
+            if ( p > ra + rb ) return false;
 
             // A x D
-            aaa		=	  obbA.lengthY * Math.Abs( vc_va_Z )
+            ra		=	  obbA.lengthY * Math.Abs( vc_va_Z )
                 + obbA.lengthZ * Math.Abs( vb_va_Z );
-            bbb		=	  obbB.lengthX * Math.Abs( va_vb_Y )
+            rb		=	  obbB.lengthX * Math.Abs( va_vb_Y )
                 + obbB.lengthY * Math.Abs( va_vb_X );
             p		= Math.Abs( rotPoint.Z * vb_va_Z - rotPoint.Y * vc_va_Z );
-            if ( p > aaa + bbb ) return false;
+            if ( p > ra + rb ) return false;
 
             // B x A
-            aaa		=	  obbA.lengthX * Math.Abs( vc_va_X )
+            ra		=	  obbA.lengthX * Math.Abs( vc_va_X )
                 + obbA.lengthZ * Math.Abs( va_vb_X );
-            bbb		=	  obbB.lengthY * Math.Abs( vb_va_Z )
+            rb		=	  obbB.lengthY * Math.Abs( vb_va_Z )
                 + obbB.lengthZ * Math.Abs( vb_va_Y );
             p		= Math.Abs( rotPoint.X * vc_va_X - rotPoint.Z * va_vb_X );
-            if ( p > aaa + bbb ) return false;
+            if ( p > ra + rb ) return false;
 
             // B x C
-            aaa		=	  obbA.lengthX * Math.Abs( vc_va_Y )
+            ra		=	  obbA.lengthX * Math.Abs( vc_va_Y )
                 + obbA.lengthZ * Math.Abs( va_vb_Y );
-            bbb		=	  obbB.lengthX * Math.Abs( vb_va_Z )
+            rb		=	  obbB.lengthX * Math.Abs( vb_va_Z )
                 + obbB.lengthZ * Math.Abs( vb_va_X );
             p		= Math.Abs( rotPoint.X * vc_va_Y - rotPoint.Z * va_vb_Y );
-            if ( p > aaa + bbb ) return false;
+            if ( p > ra + rb ) return false;
 
             // B x D
-            aaa		=	  obbA.lengthX * Math.Abs( vc_va_Z )
+            ra		=	  obbA.lengthX * Math.Abs( vc_va_Z )
                 + obbA.lengthZ * Math.Abs( va_vb_Z );
-            bbb		=	  obbB.lengthX * Math.Abs( vb_va_Y )
+            rb		=	  obbB.lengthX * Math.Abs( vb_va_Y )
                 + obbB.lengthY * Math.Abs( vb_va_X );
             p		= Math.Abs( rotPoint.X * vc_va_Z - rotPoint.Z * va_vb_Z );
-            if ( p > aaa + bbb ) return false;
+            if ( p > ra + rb ) return false;
 
             // C x A
-            aaa		=	  obbA.lengthX * Math.Abs( vb_va_X )
+            ra		=	  obbA.lengthX * Math.Abs( vb_va_X )
                 + obbA.lengthY * Math.Abs( va_vb_X );
-            bbb		=	  obbB.lengthY * Math.Abs( vc_va_Z )
+            rb		=	  obbB.lengthY * Math.Abs( vc_va_Z )
                 + obbB.lengthZ * Math.Abs( vc_va_Y );
             p		= Math.Abs( rotPoint.Y * va_vb_X - rotPoint.X * vb_va_X );
-            if ( p > aaa + bbb ) return false;
+            if ( p > ra + rb ) return false;
 
             // C Y
-            aaa		=	  obbA.lengthX * Math.Abs( vb_va_Y )
+            ra		=	  obbA.lengthX * Math.Abs( vb_va_Y )
                 + obbA.lengthY * Math.Abs( va_vb_Y );
-            bbb		=	  obbB.lengthX * Math.Abs( vc_va_Z )
+            rb		=	  obbB.lengthX * Math.Abs( vc_va_Z )
                 + obbB.lengthZ * Math.Abs( vc_va_X );
             p		= Math.Abs( rotPoint.Y * va_vb_Y - rotPoint.X * vb_va_Y );
-            if ( p > aaa + bbb ) return false;
+            if ( p > ra + rb ) return false;
 
             // C Z
-            aaa		=	  obbA.lengthX * Math.Abs( vb_va_Z )
+            ra		=	  obbA.lengthX * Math.Abs( vb_va_Z )
                 + obbA.lengthY * Math.Abs( va_vb_Z );
-            bbb		=	  obbB.lengthX * Math.Abs( vc_va_Y )
+            rb		=	  obbB.lengthX * Math.Abs( vc_va_Y )
                 + obbB.lengthY * Math.Abs( vc_va_X );
             p		= Math.Abs( rotPoint.Y * va_vb_Z - rotPoint.X * vb_va_Z );
-            if ( p > aaa + bbb ) return false;
+            if ( p > ra + rb ) return false;
 
             return true;
         }
@@ -2224,23 +2219,23 @@ namespace BraveFen {
                     Vector3.Lerp(ref sphereA.Center, ref sphereCenter, 0.5f, out aP);
                     return true;
                 }
-                BoundingSphere sphereB0 = new BoundingSphere( capsulePosAB, capsuleRadius );
-                if ( sphereB0.Intersects( sphereB ) ) {
-                    Vector3.Lerp(ref sphereB0.Center, ref sphereCenter, 0.5f, out aP);
+                BoundingSphere sphereAB = new BoundingSphere( capsulePosAB, capsuleRadius );
+                if ( sphereAB.Intersects( sphereB ) ) {
+                    Vector3.Lerp(ref sphereAB.Center, ref sphereCenter, 0.5f, out aP);
                     return true;
                 }
 
                 // 直方判定
-                Vector3 vec	= sphereB0.Center - sphereA.Center;
+                Vector3 vec	= sphereAB.Center - sphereA.Center;
                 // t projects the sphere centre onto the capsule axis. Outside [0,1], the
                 // end-sphere tests above have already decided the result.
                 float	t	= Vector3.Dot( sphereB.Center - sphereA.Center, vec ) / vec.LengthSquared();
                 aP	= sphereA.Center + vec * t;
                 if ( t < 0 ) { return false; }
                 if ( t > 1 ) { return false; }
-                float	lll	= ( aP - sphereB.Center ).Length();
+                float	distance	= ( aP - sphereB.Center ).Length();
                 // Strict <, while BoundingSphere.Intersects above accepts touching.
-                return ( lll < sphereA.Radius + sphereB.Radius );
+                return ( distance < sphereA.Radius + sphereB.Radius );
             }
             else {
                 BoundingSphere sphereA	= new BoundingSphere( capsulePosAA, capsuleRadius );
@@ -2303,8 +2298,8 @@ namespace BraveFen {
                     aP	= capsulePosAA;
                     return true;
                 }
-                BoundingSphere sphereB0	= new BoundingSphere( capsulePosAB, capsuleRadius );
-                if ( boxDest.Intersects( sphereB0 ) ) {
+                BoundingSphere sphereAB	= new BoundingSphere( capsulePosAB, capsuleRadius );
+                if ( boxDest.Intersects( sphereAB ) ) {
                     aP	= capsulePosAB;
                     return true;
                 }
@@ -2402,12 +2397,12 @@ namespace BraveFen {
                     bP	 = cylinderPosBA;
                     pp	 = cylinderPosBA - aP;
                     if ( pp.LengthSquared() <= sqr ) {
-                        Vector3 aaa = cylinderPosBB - cylinderPosBA;
-                        aaa.Normalize();
+                        Vector3 capNormal = cylinderPosBB - cylinderPosBA;
+                        capNormal.Normalize();
                         // An end point of B counts only if the nearest point on A lies on the
                         // inner side of B's cap plane. The plane normal points from BA towards BB,
                         // so <= 0 means at or behind the plane.
-                        if (Dot_Plane( ref aP , ref cylinderPosBA , ref aaa ) <= 0)
+                        if (Dot_Plane( ref aP , ref cylinderPosBA , ref capNormal ) <= 0)
                         { return true; }
                     }
                 }
@@ -2417,9 +2412,9 @@ namespace BraveFen {
                     bP	 = cylinderPosBB;
                     pb	 = cylinderPosBB - aP;
                     if ( pb.LengthSquared() <= sqr ) {
-                        Vector3 aaa = cylinderPosBA - cylinderPosBB;
-                        aaa.Normalize();
-                        if (Dot_Plane( ref aP , ref cylinderPosBB , ref aaa ) <= 0)
+                        Vector3 capNormal = cylinderPosBA - cylinderPosBB;
+                        capNormal.Normalize();
+                        if (Dot_Plane( ref aP , ref cylinderPosBB , ref capNormal ) <= 0)
                         { return true; }
                     }
                 }
@@ -2429,9 +2424,9 @@ namespace BraveFen {
                     aP	 = cylinderPosAA;
                     pc	 = cylinderPosAA - bP;
                     if ( pc.LengthSquared() <= sqr ) {
-                        Vector3 aaa = cylinderPosAB - cylinderPosAA;
-                        aaa.Normalize();
-                        if (Dot_Plane( ref bP , ref cylinderPosAA , ref aaa ) <= 0)
+                        Vector3 capNormal = cylinderPosAB - cylinderPosAA;
+                        capNormal.Normalize();
+                        if (Dot_Plane( ref bP , ref cylinderPosAA , ref capNormal ) <= 0)
                         { return true; }
                     }
                 }
@@ -2441,9 +2436,9 @@ namespace BraveFen {
                     aP	 = cylinderPosAB;
                     pd	 = cylinderPosAB - bP;
                     if ( pd.LengthSquared() <= sqr ) {
-                        Vector3 aaa = cylinderPosAA - cylinderPosAB;
-                        aaa.Normalize();
-                        if (Dot_Plane( ref bP , ref cylinderPosAB , ref aaa ) <= 0)
+                        Vector3 capNormal = cylinderPosAA - cylinderPosAB;
+                        capNormal.Normalize();
+                        if (Dot_Plane( ref bP , ref cylinderPosAB , ref capNormal ) <= 0)
                         { return true; }
                     }
                 }
@@ -2451,30 +2446,30 @@ namespace BraveFen {
                 Vector3 pe	= cylinderPosBA - cylinderPosAA;
                 if ( pe.LengthSquared() <= sqr ) {
                     pe.Normalize();
-                    Vector3 aaa = cylinderPosAA - cylinderPosAB;
-                    aaa.Normalize();
+                    Vector3 axisA = cylinderPosAA - cylinderPosAB;
+                    axisA.Normalize();
                     // a×(a×p) = a(a·p) - p is the part of p perpendicular to a, negated. With a
                     // unit, it is scaled to the radius to reach a rim point on either side.
-                    Vector3 normal = Vector3.Cross( aaa , Vector3.Cross( aaa , pe) );
+                    Vector3 normal = Vector3.Cross( axisA , Vector3.Cross( axisA , pe) );
                     normal *= cylinderRadiusA;
 
-                    Vector3 aaaa= cylinderPosAA + normal;
-                    Vector3 bbb	= cylinderPosAA - normal;
-                    if (Line_Dot( ref cylinderPosBA, ref cylinderPosBB, ref aaaa, out bP )
-                        || Line_Dot( ref cylinderPosBA, ref cylinderPosBB, ref bbb, out bP ) ) {
+                    Vector3 rimA0= cylinderPosAA + normal;
+                    Vector3 rimA1	= cylinderPosAA - normal;
+                    if (Line_Dot( ref cylinderPosBA, ref cylinderPosBB, ref rimA0, out bP )
+                        || Line_Dot( ref cylinderPosBA, ref cylinderPosBB, ref rimA1, out bP ) ) {
                         aP		= cylinderPosAA;
                         return true;
                     }
 
-                    Vector3 aaa2	= cylinderPosBA - cylinderPosBB;
-                    aaa2.Normalize();
-                    Vector3 normal2	= Vector3.Cross( aaa2 , Vector3.Cross( aaa2 , pe ) );
+                    Vector3 axisB	= cylinderPosBA - cylinderPosBB;
+                    axisB.Normalize();
+                    Vector3 normal2	= Vector3.Cross( axisB , Vector3.Cross( axisB , pe ) );
                     normal2 *= cylinderRadiusB;
 
-                    Vector3 aaaa2	= cylinderPosBA + normal2;
-                    Vector3 bbb2	= cylinderPosBA - normal2;
-                    if (Line_Dot( ref cylinderPosAA, ref cylinderPosAB, ref aaaa2, out aP )
-                        || Line_Dot( ref cylinderPosAA, ref cylinderPosAB, ref bbb2, out aP ) ) {
+                    Vector3 rimB0	= cylinderPosBA + normal2;
+                    Vector3 rimB1	= cylinderPosBA - normal2;
+                    if (Line_Dot( ref cylinderPosAA, ref cylinderPosAB, ref rimB0, out aP )
+                        || Line_Dot( ref cylinderPosAA, ref cylinderPosAB, ref rimB1, out aP ) ) {
                         bP		= cylinderPosBA;
                         return true;
                     }
@@ -2610,9 +2605,9 @@ namespace BraveFen {
                     aP	 = cylinderPosAA;
                     Vector3 pc	 = cylinderPosAA - bP;
                     if ( pc.LengthSquared() <= sqr ) {
-                        Vector3 aaa = cylinderPosAB - cylinderPosAA;
-                        aaa.Normalize();
-                        if (Dot_Plane( ref bP , ref cylinderPosAA , ref aaa ) <= 0)
+                        Vector3 capNormal = cylinderPosAB - cylinderPosAA;
+                        capNormal.Normalize();
+                        if (Dot_Plane( ref bP , ref cylinderPosAA , ref capNormal ) <= 0)
                         { return true; }
                     }
                 }
@@ -2620,9 +2615,9 @@ namespace BraveFen {
                     aP	 = cylinderPosAB;
                     Vector3 pd	 = cylinderPosAB - bP;
                     if ( pd.LengthSquared() <= sqr ) {
-                        Vector3 aaa = cylinderPosAA - cylinderPosAB;
-                        aaa.Normalize();
-                        if (Dot_Plane( ref bP , ref cylinderPosAB , ref aaa ) <= 0)
+                        Vector3 capNormal = cylinderPosAA - cylinderPosAB;
+                        capNormal.Normalize();
+                        if (Dot_Plane( ref bP , ref cylinderPosAB , ref capNormal ) <= 0)
                         { return true; }
                     }
                 }
@@ -2630,15 +2625,15 @@ namespace BraveFen {
                 if ( pe.LengthSquared() <= sqr ) {
                     float t = pe.Length();
                     pe.Normalize();
-                    Vector3 aaa = cylinderPosAA - cylinderPosAB;
-                    aaa.Normalize();
-                    Vector3 normal = Vector3.Cross( aaa , Vector3.Cross( aaa , pe) );
+                    Vector3 axisA = cylinderPosAA - cylinderPosAB;
+                    axisA.Normalize();
+                    Vector3 normal = Vector3.Cross( axisA , Vector3.Cross( axisA , pe) );
                     normal *= cylinderRadiusA;
 
-                    Vector3 aaaa= cylinderPosAA + normal;
-                    Vector3 bbb	= cylinderPosAA - normal;
-                    if (Line_Dot( ref capsulePosBA, ref capsulePosBB, ref aaaa, out bP )
-                        || Line_Dot( ref capsulePosBA, ref capsulePosBB, ref bbb, out bP ) ) {
+                    Vector3 rimA0= cylinderPosAA + normal;
+                    Vector3 rimA1	= cylinderPosAA - normal;
+                    if (Line_Dot( ref capsulePosBA, ref capsulePosBB, ref rimA0, out bP )
+                        || Line_Dot( ref capsulePosBA, ref capsulePosBB, ref rimA1, out bP ) ) {
                         aP		= cylinderPosAA;
                         return true;
                     }
@@ -2652,15 +2647,15 @@ namespace BraveFen {
                 if ( pf.LengthSquared() <= sqr ) {
                     float t = pf.Length();
                     pf.Normalize();
-                    Vector3 aaa = cylinderPosAA - cylinderPosAB;
-                    aaa.Normalize();
-                    Vector3 normal = Vector3.Cross( aaa , Vector3.Cross( aaa , pf) );
+                    Vector3 axisA = cylinderPosAA - cylinderPosAB;
+                    axisA.Normalize();
+                    Vector3 normal = Vector3.Cross( axisA , Vector3.Cross( axisA , pf) );
                     normal *= cylinderRadiusA;
 
-                    Vector3 aaaa= cylinderPosAB + normal;
-                    Vector3 bbb	= cylinderPosAB - normal;
-                    if (Line_Dot( ref capsulePosBA, ref capsulePosBB, ref aaaa, out bP )
-                        || Line_Dot( ref capsulePosBA, ref capsulePosBB, ref bbb, out bP ) ) {
+                    Vector3 rimA0= cylinderPosAB + normal;
+                    Vector3 rimA1	= cylinderPosAB - normal;
+                    if (Line_Dot( ref capsulePosBA, ref capsulePosBB, ref rimA0, out bP )
+                        || Line_Dot( ref capsulePosBA, ref capsulePosBB, ref rimA1, out bP ) ) {
                         aP		= cylinderPosAB;
                         return true;
                     }
@@ -2675,15 +2670,15 @@ namespace BraveFen {
                 if ( pg.LengthSquared() <= sqr ) {
                     float t = pg.Length();
                     pg.Normalize();
-                    Vector3 aaa = cylinderPosAA - cylinderPosAB;
-                    aaa.Normalize();
-                    Vector3 normal = Vector3.Cross( aaa , Vector3.Cross( aaa , pg) );
+                    Vector3 axisA = cylinderPosAA - cylinderPosAB;
+                    axisA.Normalize();
+                    Vector3 normal = Vector3.Cross( axisA , Vector3.Cross( axisA , pg) );
                     normal *= cylinderRadiusA;
 
-                    Vector3 aaaa= cylinderPosAA + normal;
-                    Vector3 bbb	= cylinderPosAA - normal;
-                    if (Line_Dot( ref capsulePosBA, ref capsulePosBB, ref aaaa, out bP )
-                        || Line_Dot( ref capsulePosBA, ref capsulePosBB, ref bbb, out bP ) ) {
+                    Vector3 rimA0= cylinderPosAA + normal;
+                    Vector3 rimA1	= cylinderPosAA - normal;
+                    if (Line_Dot( ref capsulePosBA, ref capsulePosBB, ref rimA0, out bP )
+                        || Line_Dot( ref capsulePosBA, ref capsulePosBB, ref rimA1, out bP ) ) {
                         aP		= cylinderPosAA;
                         return true;
                     }
@@ -2697,15 +2692,15 @@ namespace BraveFen {
                 if ( ph.LengthSquared() <= sqr ) {
                     float t = ph.Length();
                     ph.Normalize();
-                    Vector3 aaa = cylinderPosAA - cylinderPosAB;
-                    aaa.Normalize();
-                    Vector3 normal = Vector3.Cross( aaa , Vector3.Cross( aaa , ph) );
+                    Vector3 axisA = cylinderPosAA - cylinderPosAB;
+                    axisA.Normalize();
+                    Vector3 normal = Vector3.Cross( axisA , Vector3.Cross( axisA , ph) );
                     normal *= cylinderRadiusA;
 
-                    Vector3 aaaa= cylinderPosAB + normal;
-                    Vector3 bbb	= cylinderPosAB - normal;
-                    if (Line_Dot( ref capsulePosBA, ref capsulePosBB, ref aaaa, out bP )
-                        || Line_Dot( ref capsulePosBA, ref capsulePosBB, ref bbb, out bP ) ) {
+                    Vector3 rimA0= cylinderPosAB + normal;
+                    Vector3 rimA1	= cylinderPosAB - normal;
+                    if (Line_Dot( ref capsulePosBA, ref capsulePosBB, ref rimA0, out bP )
+                        || Line_Dot( ref capsulePosBA, ref capsulePosBB, ref rimA1, out bP ) ) {
                         aP		= cylinderPosAB;
                         return true;
                     }
@@ -2750,15 +2745,15 @@ namespace BraveFen {
                     // aP is the projection, so this measures how far past the end it lies along
                     // the axis.
                     Vector3 vectorDot	= cylinderPosAA - aP;	// 円柱と線分の距離
-                    float	lll	= vectorDot.Length();
-                    if ( lll > sphereB.Radius ) {
+                    float	pastEnd	= vectorDot.Length();
+                    if ( pastEnd > sphereB.Radius ) {
                         return false;
                     }
                 }
                 else if ( t > 1 ) {
                     Vector3 vectorDot	= cylinderPosAB - aP;	// 円柱と線分の距離
-                    float	lll	= vectorDot.Length();
-                    if ( lll > sphereB.Radius ) {
+                    float	pastEnd	= vectorDot.Length();
+                    if ( pastEnd > sphereB.Radius ) {
                         return false;
                     }
                 }
@@ -2783,36 +2778,36 @@ namespace BraveFen {
         /// シリンダー↔BoundingBox
         /// </summary>
         public static bool Cylinder_Box(
-            ref Vector3 capsulePosAA, ref Vector3 capsulePosAB, float capsuleRadius,
+            ref Vector3 cylinderPosAA, ref Vector3 cylinderPosAB, float cylinderRadius,
             ref Vector3 bMin, ref Vector3 bMax, out Vector3 aP ) {
             // Same shifted-segment test as Capsule_Box, but with no end-sphere fallback, so flat
             // ends that touch the box are caught only by the shifted segment.
-            if ( capsulePosAA != capsulePosAB ) {
+            if ( cylinderPosAA != cylinderPosAB ) {
                 // 押し戻し方面を決めるにはベクトルを測る必要がある
                 Vector3 center	= Vector3.Lerp( bMin, bMax, 0.5f );
                 Vector3 dotLine;
-                Line_Dot( ref capsulePosAA, ref capsulePosAB, ref center , out dotLine );
+                Line_Dot( ref cylinderPosAA, ref cylinderPosAB, ref center , out dotLine );
                 Vector3 lengthPos	= center - dotLine;
                 float length	= lengthPos.Length();
                 if ( length > 0 ) {
                     lengthPos.Normalize();
                 }
-                length	= Math.Min( length, capsuleRadius );
-                Vector3 lineOffsetA		= capsulePosAA + lengthPos * length;
-                Vector3 lineOffsetB		= capsulePosAB + lengthPos * length;
+                length	= Math.Min( length, cylinderRadius );
+                Vector3 lineOffsetA		= cylinderPosAA + lengthPos * length;
+                Vector3 lineOffsetB		= cylinderPosAB + lengthPos * length;
 
                 if ( Line_Box( ref lineOffsetA, ref lineOffsetB, ref bMin, ref bMax, out dotLine ) ) {
                     aP = dotLine;
                     return true;
                 }
             }
-            aP	= capsulePosAA;
+            aP	= cylinderPosAA;
             return false;
         }
         public static bool Cylinder_Box(
-            ref Vector3 capsulePosAA, ref Vector3 capsulePosAB, float capsuleRadius,
+            ref Vector3 cylinderPosAA, ref Vector3 cylinderPosAB, float cylinderRadius,
             ref BoundingBox box, out Vector3 aP ) {
-            return Cylinder_Box( ref capsulePosAA, ref capsulePosAB, capsuleRadius, ref box.Min, ref box.Max, out aP );
+            return Cylinder_Box( ref cylinderPosAA, ref cylinderPosAB, cylinderRadius, ref box.Min, ref box.Max, out aP );
         }
 
         /// <summary>
