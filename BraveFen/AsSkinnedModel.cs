@@ -14,9 +14,9 @@ namespace BraveFen
 	public class AsSkinnedModel : AsModel
 	{
 		// 1 アニメーションプレイヤー
-		public SkinnedModel.AnimationPlayer animationPlayer = null;
+		public AnimationPlayer animationPlayer = null;
 		// 1 スキニングデータ
-		public SkinnedModel.SkinningData skinningData = null;
+		public SkinningData skinningData = null;
 
 		private Texture2D whiteTexture;
 
@@ -40,12 +40,11 @@ namespace BraveFen
 			//           マテリアルに真っ白なテクスチャを設定　(海外の人に対応したやり方)
 			foreach (ModelMesh mesh in model.Meshes)
 			{
-				foreach (Effect effect1 in mesh.Effects)
+				// The cast throws InvalidCastException if any mesh effect is not a SkinnedEffect,
+				// so every mesh must come from the skinned model processor.
+				foreach (SkinnedEffect effect in mesh.Effects)
 				{
-					// The cast throws InvalidCastException if any mesh effect is not a
-					// SkinnedEffect, so every mesh must come from the skinned model processor.
-					SkinnedEffect effect2 = (SkinnedEffect)effect1;
-					if (effect2.Texture == null)
+					if (effect.Texture == null)
 					{
 						// One 1x1 white texture is shared by every effect that lacks a texture. It
 						// is created only when the first such effect is found, and that needs
@@ -56,14 +55,14 @@ namespace BraveFen
 							whiteTexture.SetData(new Color[] { Color.White });
 						}
 
-						effect2.Texture = whiteTexture;
+						effect.Texture = whiteTexture;
 					}
 				}
 			}
 
 			{
 				// 3-1 アニメーションプレイヤー作成
-				animationPlayer = new SkinnedModel.AnimationPlayer(skinningData);
+				animationPlayer = new AnimationPlayer(skinningData);
 
 				// 3-2 motionが一個以上あるばあいは最初のmotionを行う。
 				if (skinningData.AnimationClips.Count > 0)
@@ -120,9 +119,8 @@ namespace BraveFen
 			// is drawn.
 			foreach (ModelMesh mesh in model.Meshes)
 			{
-				foreach (Effect effect1 in mesh.Effects)
+				foreach (SkinnedEffect effect in mesh.Effects)
 				{
-					SkinnedEffect effect = (SkinnedEffect)effect1;
 					effect.SetBoneTransforms(bones);
 					// Default lighting is re-applied on every draw, so lighting changes made to
 					// these effects elsewhere do not persist.
@@ -199,7 +197,7 @@ namespace BraveFen
 		public bool CheckClip(string name)
 		{
 			// This compares clip references. An unknown name throws KeyNotFoundException.
-			return (animationPlayer.currentClipValue == skinningData.AnimationClips[name]) ? true : false;
+			return animationPlayer.currentClipValue == skinningData.AnimationClips[name];
 		}
 
 		public void StartInterpolation(TimeSpan InterpolationTime)
@@ -248,8 +246,7 @@ namespace BraveFen
 			{
 				// Progress is elapsed time divided by clip length, so 500 ms into a 2000 ms clip
 				// gives 0.25. A clip of zero length gives infinity or NaN.
-				double val = (double)animationPlayer.currentTimeValue.TotalMilliseconds / (double)animationPlayer.currentClipValue.Duration.TotalMilliseconds;
-				return val;	// (a)/(a)の丸め誤差があるとマズイので修正(at 2010/04/07)
+				return animationPlayer.currentTimeValue.TotalMilliseconds / animationPlayer.currentClipValue.Duration.TotalMilliseconds;	// (a)/(a)の丸め誤差があるとマズイので修正(at 2010/04/07)
 			}
 		}
 		public bool EndMotion
