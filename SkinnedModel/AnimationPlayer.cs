@@ -330,7 +330,7 @@ namespace SkinnedModel
 
             // The four slots follow SynthesisMove Left, Right, Front and Back; arrays are kept
             // between calls and only reset, so switching clips does not allocate again.
-            if (synthesisKeyframe == null) synthesisKeyframe = new int[4];
+            if (synthesisKeyframe == null) synthesisKeyframe = new int[(int)SynthesisMove.Total];
             if (synthesisKeyframe != null)
             {
                 for (int i = 0; i < synthesisKeyframe.Length; i++)
@@ -339,7 +339,7 @@ namespace SkinnedModel
                 }
             }
 
-            if (synthesisClipValue == null) synthesisClipValue = new AnimationClip[4];
+            if (synthesisClipValue == null) synthesisClipValue = new AnimationClip[(int)SynthesisMove.Total];
             if (synthesisClipValue != null)
             {
                 for (int i = 0; i < synthesisClipValue.Length; i++)
@@ -403,7 +403,7 @@ namespace SkinnedModel
 
             synthesisInterpolationType = SynthesisInterpolationType.Analog;
 
-            if (synthesisKeyframe == null) synthesisKeyframe = new int[4];
+            if (synthesisKeyframe == null) synthesisKeyframe = new int[(int)SynthesisMove.Total];
             if (synthesisKeyframe != null)
             {
                 for (int i = 0; i < synthesisKeyframe.Length; i++)
@@ -412,7 +412,7 @@ namespace SkinnedModel
                 }
             }
             
-            if(synthesisClipValue == null) synthesisClipValue = new AnimationClip[4];
+            if(synthesisClipValue == null) synthesisClipValue = new AnimationClip[(int)SynthesisMove.Total];
             if(synthesisClipValue != null)
             {
                 for (int i = 0; i < synthesisClipValue.Length; i++)
@@ -511,7 +511,6 @@ namespace SkinnedModel
             // The fade starts from the last blended output, not the raw pose, so a switch during a
             // fade does not jump.
             boneTransformsInterpolation.CopyTo(boneTransformsInterpolationBegin, 0);
-            boneTransformsInterpolation.CopyTo(boneTransformsInterpolation, 0);
             // The blended world and skin matrices are left as they are, so this frame's rendering
             // holds until the next update.
         }
@@ -684,7 +683,6 @@ namespace SkinnedModel
                 ++currentKeyframe;
             }
 
-            IList<Keyframe> keyframesCurrent = currentClipValue.Keyframes;
             for (int boneIndex = 0; boneIndex < boneTransformsKeyframe.Length; boneIndex++)
             {
                 // NextKeyframeIndex holds, per entry, X as the index of the next keyframe for the
@@ -696,7 +694,7 @@ namespace SkinnedModel
                     if (nextKeyframeIndex.X >= 0 && nextKeyframeIndex.Y >= 0)
                     {
                         // 補間
-                        Keyframe keyframeNext = keyframesCurrent[nextKeyframeIndex.X];
+                        Keyframe keyframeNext = keyframes[nextKeyframeIndex.X];
                         // Fraction of the way between the two keyframes: with keys at 100 ms and
                         // 200 ms and current time 150 ms the rate is 0.5. Equal keyframe times
                         // divide by zero; the clamp does not turn a NaN into a number.
@@ -738,15 +736,15 @@ namespace SkinnedModel
                         // Fade progress from 0 to 1, e.g. 50 ms into a 200 ms fade gives 0.25. A
                         // zero fade length gives NaN here on the first frame before the flag turns
                         // off on the next.
-                        float interpoaltionRate = (float)(boneTransformsInterpolationTimeTotal.TotalMilliseconds / boneTransformsInterpolationTime.TotalMilliseconds);
+                        float interpolationRate = (float)(boneTransformsInterpolationTimeTotal.TotalMilliseconds / boneTransformsInterpolationTime.TotalMilliseconds);
 
                         for (int i = 0; i < worldTransforms.Length; i++)
                         {
                             // Rotation
-                            Quaternion.Slerp(ref boneTransformsInterpolationBegin[i].Rotation, ref boneTransforms[i].Rotation, interpoaltionRate, out boneTransformsInterpolation[i].Rotation);
+                            Quaternion.Slerp(ref boneTransformsInterpolationBegin[i].Rotation, ref boneTransforms[i].Rotation, interpolationRate, out boneTransformsInterpolation[i].Rotation);
 
                             // Translation
-                            Vector3.Lerp(ref boneTransformsInterpolationBegin[i].Translation, ref boneTransforms[i].Translation, interpoaltionRate, out boneTransformsInterpolation[i].Translation);
+                            Vector3.Lerp(ref boneTransformsInterpolationBegin[i].Translation, ref boneTransforms[i].Translation, interpolationRate, out boneTransformsInterpolation[i].Translation);
                         }
                     }
                     else
@@ -836,15 +834,15 @@ namespace SkinnedModel
                     {
                         // In synthesis modes the cross-fade target is the blended synthesis pose,
                         // not the raw clip pose.
-                        float interpoaltionRate = (float)(boneTransformsInterpolationTimeTotal.TotalMilliseconds / boneTransformsInterpolationTime.TotalMilliseconds);
+                        float interpolationRate = (float)(boneTransformsInterpolationTimeTotal.TotalMilliseconds / boneTransformsInterpolationTime.TotalMilliseconds);
 
                         for (int i = 0; i < worldTransforms.Length; i++)
                         {
                             // Rotation
-                            Quaternion.Slerp(ref boneTransformsInterpolationBegin[i].Rotation, ref synthesisBoneTransformsInterpolation[i].Rotation, interpoaltionRate, out boneTransformsInterpolation[i].Rotation);
+                            Quaternion.Slerp(ref boneTransformsInterpolationBegin[i].Rotation, ref synthesisBoneTransformsInterpolation[i].Rotation, interpolationRate, out boneTransformsInterpolation[i].Rotation);
 
                             // Translation
-                            Vector3.Lerp(ref boneTransformsInterpolationBegin[i].Translation, ref synthesisBoneTransformsInterpolation[i].Translation, interpoaltionRate, out boneTransformsInterpolation[i].Translation);
+                            Vector3.Lerp(ref boneTransformsInterpolationBegin[i].Translation, ref synthesisBoneTransformsInterpolation[i].Translation, interpolationRate, out boneTransformsInterpolation[i].Translation);
                         }
                     }
                     else
@@ -856,8 +854,8 @@ namespace SkinnedModel
                     // Analog
                     if (SynthesisInterpolationRate.LengthSquared() > 0)
                     {
-                        TransformData[] bonTransformLeftRight = null;
-                        TransformData[] bonTransformFrontBack = null;
+                        TransformData[] boneTransformLeftRight = null;
+                        TransformData[] boneTransformFrontBack = null;
                         if (SynthesisInterpolationRate.X < 0 && synthesisClipValue[(int)SynthesisMove.Left] != null)
                         {
                             // Read keyframe
@@ -881,7 +879,7 @@ namespace SkinnedModel
                                 // Move to next keyframe.
                                 ++synthesisKeyframe[(int)SynthesisMove.Left];
                             }
-                            bonTransformLeftRight = synthesisBoneTransforms[(int)SynthesisMove.Left];
+                            boneTransformLeftRight = synthesisBoneTransforms[(int)SynthesisMove.Left];
                         }
                         else if (SynthesisInterpolationRate.X > 0 && synthesisClipValue[(int)SynthesisMove.Right] != null)
                         {
@@ -906,7 +904,7 @@ namespace SkinnedModel
                                 // Move to next keyframe.
                                 ++synthesisKeyframe[(int)SynthesisMove.Right];
                             }
-                            bonTransformLeftRight = synthesisBoneTransforms[(int)SynthesisMove.Right];
+                            boneTransformLeftRight = synthesisBoneTransforms[(int)SynthesisMove.Right];
                         }
 
                         // Negative Y selects the front clip and positive Y the back clip, matching
@@ -934,7 +932,7 @@ namespace SkinnedModel
                                 // Move to next keyframe.
                                 ++synthesisKeyframe[(int)SynthesisMove.Front];
                             }
-                            bonTransformFrontBack = synthesisBoneTransforms[(int)SynthesisMove.Front];
+                            boneTransformFrontBack = synthesisBoneTransforms[(int)SynthesisMove.Front];
                         }
                         else if (SynthesisInterpolationRate.Y > 0 && synthesisClipValue[(int)SynthesisMove.Back] != null)
                         {
@@ -959,18 +957,18 @@ namespace SkinnedModel
                                 // Move to next keyframe.
                                 ++synthesisKeyframe[(int)SynthesisMove.Back];
                             }
-                            bonTransformFrontBack = synthesisBoneTransforms[(int)SynthesisMove.Back];
+                            boneTransformFrontBack = synthesisBoneTransforms[(int)SynthesisMove.Back];
                         }
 
                         // With both axes active, the two side poses are first mixed by direction,
                         // then the mix is applied by the stick length.
-                        if (bonTransformLeftRight != null && bonTransformFrontBack != null)
+                        if (boneTransformLeftRight != null && boneTransformFrontBack != null)
                         {
                             // Lenの計算
-                            float interpoaltionRateLen = SynthesisInterpolationRate.Length();
+                            float interpolationRateLen = SynthesisInterpolationRate.Length();
                             // The length is clamped, so a diagonal input such as (0.8, 0.8),
                             // length about 1.13, blends fully at 1.
-                            interpoaltionRateLen = MathHelper.Clamp(interpoaltionRateLen, 0.0f, 1.0f);
+                            interpolationRateLen = MathHelper.Clamp(interpolationRateLen, 0.0f, 1.0f);
 
                             Vector2 interpolationRateNormalize = SynthesisInterpolationRate;
                             interpolationRateNormalize.Normalize();
@@ -993,44 +991,44 @@ namespace SkinnedModel
                             }
 
                             // 計算
-                            TransformData bonTransform;
+                            TransformData boneTransform;
                             for (int i = 0; i < worldTransforms.Length; i++)
                             {
                                 // Rotation
-                                Quaternion.Slerp(ref bonTransformLeftRight[i].Rotation, ref bonTransformFrontBack[i].Rotation, interpolationRateRotation, out bonTransform.Rotation);
+                                Quaternion.Slerp(ref boneTransformLeftRight[i].Rotation, ref boneTransformFrontBack[i].Rotation, interpolationRateRotation, out boneTransform.Rotation);
 
                                 // Translation
-                                Vector3.Lerp(ref bonTransformLeftRight[i].Translation, ref bonTransformFrontBack[i].Translation, interpolationRateRotation, out bonTransform.Translation);
+                                Vector3.Lerp(ref boneTransformLeftRight[i].Translation, ref boneTransformFrontBack[i].Translation, interpolationRateRotation, out boneTransform.Translation);
 
                                 // Rotation
-                                Quaternion.Slerp(ref boneTransforms[i].Rotation, ref bonTransform.Rotation, interpoaltionRateLen, out synthesisBoneTransformsInterpolation[i].Rotation);
+                                Quaternion.Slerp(ref boneTransforms[i].Rotation, ref boneTransform.Rotation, interpolationRateLen, out synthesisBoneTransformsInterpolation[i].Rotation);
 
                                 // Translation
-                                Vector3.Lerp(ref boneTransforms[i].Translation, ref bonTransform.Translation, interpoaltionRateLen, out synthesisBoneTransformsInterpolation[i].Translation);
+                                Vector3.Lerp(ref boneTransforms[i].Translation, ref boneTransform.Translation, interpolationRateLen, out synthesisBoneTransformsInterpolation[i].Translation);
                             }
                         }
-                        else if (bonTransformLeftRight != null && bonTransformFrontBack == null)
+                        else if (boneTransformLeftRight != null && boneTransformFrontBack == null)
                         {
                             // Only one axis has a pose, so its own magnitude is the weight,
                             // unclamped.
                             for (int i = 0; i < worldTransforms.Length; i++)
                             {
                                 // Rotation
-                                Quaternion.Slerp(ref boneTransforms[i].Rotation, ref bonTransformLeftRight[i].Rotation, Math.Abs(SynthesisInterpolationRate.X), out synthesisBoneTransformsInterpolation[i].Rotation);
+                                Quaternion.Slerp(ref boneTransforms[i].Rotation, ref boneTransformLeftRight[i].Rotation, Math.Abs(SynthesisInterpolationRate.X), out synthesisBoneTransformsInterpolation[i].Rotation);
 
                                 // Translation
-                                Vector3.Lerp(ref boneTransforms[i].Translation, ref bonTransformLeftRight[i].Translation, Math.Abs(SynthesisInterpolationRate.X), out synthesisBoneTransformsInterpolation[i].Translation);
+                                Vector3.Lerp(ref boneTransforms[i].Translation, ref boneTransformLeftRight[i].Translation, Math.Abs(SynthesisInterpolationRate.X), out synthesisBoneTransformsInterpolation[i].Translation);
                             }
                         }
-                        else if (bonTransformLeftRight == null && bonTransformFrontBack != null)
+                        else if (boneTransformLeftRight == null && boneTransformFrontBack != null)
                         {
                             for (int i = 0; i < worldTransforms.Length; i++)
                             {
                                 // Rotation
-                                Quaternion.Slerp(ref boneTransforms[i].Rotation, ref bonTransformFrontBack[i].Rotation, Math.Abs(SynthesisInterpolationRate.Y), out synthesisBoneTransformsInterpolation[i].Rotation);
+                                Quaternion.Slerp(ref boneTransforms[i].Rotation, ref boneTransformFrontBack[i].Rotation, Math.Abs(SynthesisInterpolationRate.Y), out synthesisBoneTransformsInterpolation[i].Rotation);
 
                                 // Translation
-                                Vector3.Lerp(ref boneTransforms[i].Translation, ref bonTransformFrontBack[i].Translation, Math.Abs(SynthesisInterpolationRate.Y), out synthesisBoneTransformsInterpolation[i].Translation);
+                                Vector3.Lerp(ref boneTransforms[i].Translation, ref boneTransformFrontBack[i].Translation, Math.Abs(SynthesisInterpolationRate.Y), out synthesisBoneTransformsInterpolation[i].Translation);
                             }
                         }
                         else
