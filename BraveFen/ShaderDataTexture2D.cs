@@ -36,11 +36,11 @@ namespace BraveFen
         }
         public bool Refresh { get; set; }
 
-        public ShaderDataTexture2D(GraphicsDevice graphicsDeivce, int size, SurfaceFormat format, int numberTextures)
+        public ShaderDataTexture2D(GraphicsDevice graphicsDevice, int size, SurfaceFormat format, int numberTextures)
         {
             int calcSize = 1;
             // Rounds up to a power of two at least size, e.g. 128 becomes 128 and 129 becomes 256.
-            while ((float)size / (float)calcSize > 2f)
+            while ((float)size / calcSize > 2f)
             {
                 calcSize *= 2;
             }
@@ -49,20 +49,20 @@ namespace BraveFen
 
             // Width is capped at 2048, the rest goes into rows, e.g. 8192 gives 2048 by 4.
             int width = Math.Min(size, 2048);
-            int height = (int)Math.Ceiling((float)size / (float)width);
+            int height = (int)Math.Ceiling((float)size / width);
 
             textures = new Texture2D[numberTextures];
             for (int i = 0; i < textures.Length; i++)
             {
-                textures[i] = new Texture2D(graphicsDeivce, width, height, false, format);
+                textures[i] = new Texture2D(graphicsDevice, width, height, false, format);
             }
 
             // Starts dirty so the first draw uploads data.
             Refresh = true;
         }
 
-        public ShaderDataTexture2D(GraphicsDevice graphicsDeivce, int size, SurfaceFormat format)
-            : this(graphicsDeivce, size, format, 2)
+        public ShaderDataTexture2D(GraphicsDevice graphicsDevice, int size, SurfaceFormat format)
+            : this(graphicsDevice, size, format, 2)
         {
 
         }

@@ -55,10 +55,10 @@ namespace BraveFen
             }
         }
         
-        public ShaderDataTextureMipmap2D(GraphicsDevice graphicsDeivce, int size, SurfaceFormat format, int numberTextures)
+        public ShaderDataTextureMipmap2D(GraphicsDevice graphicsDevice, int size, SurfaceFormat format, int numberTextures)
         {
             int calcSize = 1;
-            while ((float)size / (float)calcSize > 2f)
+            while ((float)size / calcSize > 2f)
             {
                 calcSize *= 2;
             }
@@ -68,7 +68,7 @@ namespace BraveFen
             int width = Math.Min(size, 2048);
             // Size is rounded to a power of two as in ShaderDataTexture2D, so width*height equals
             // it.
-            int height = (int)Math.Ceiling((float)size / (float)width);
+            int height = (int)Math.Ceiling((float)size / width);
 
             // calc mipmap level num
             int mipmapLevelNum = 1;
@@ -99,7 +99,7 @@ namespace BraveFen
 
                 for (int j = 0; j < numberTextures; j++)
                 {
-                    textures[i][j] = new Texture2D(graphicsDeivce, width, height, false, format);
+                    textures[i][j] = new Texture2D(graphicsDevice, width, height, false, format);
                 }
 
                 // Each level has half the texels of the one before it, matching the count loop
@@ -117,8 +117,8 @@ namespace BraveFen
             Refresh = true;
         }
 
-        public ShaderDataTextureMipmap2D(GraphicsDevice graphicsDeivce, int size, SurfaceFormat format)
-            : this(graphicsDeivce, size, format, 2)
+        public ShaderDataTextureMipmap2D(GraphicsDevice graphicsDevice, int size, SurfaceFormat format)
+            : this(graphicsDevice, size, format, 2)
         {
 
         }
